@@ -48,5 +48,6 @@ namespace Powerups
         Ammo,
         SpawnPoint,
         Crossbow,
+        RocketLaunchcher,
     }
 }

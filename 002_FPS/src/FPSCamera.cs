@@ -9,7 +9,6 @@ using BoxCollider;
 using FPS.Entities;
 
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Avatar;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 

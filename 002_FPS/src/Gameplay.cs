@@ -16,6 +16,8 @@ namespace FPS
     using Powerups;
     using System;
     using System.Collections.Generic;
+    using Globals = LGSE.Globals;
+    using MessageBox = LGSE.MessageBoxes.MessageBox;
 
     internal class Gameplay
     {
@@ -41,7 +43,7 @@ namespace FPS
         private Texture2D noise;
         private Texture2D hairpin;
         private bool isRoundEnded;
-        private static Powerups.Powerups PowerupEntities = new Powerups.Powerups();
+        private static global::Powerups.Powerups PowerupEntities = new global::Powerups.Powerups();
         private SpriteFont debugFont;
         private ContentManager content;
         private SoundEffectInstance sfxGodMode;
@@ -59,7 +61,7 @@ namespace FPS
         internal static InGameMenu menu = new InGameMenu();
         private Vector3 rotation;
         private Vector3[] position;
-        private Powerups.powerupType selectedType = powerupType.Health;
+        private global::Powerups.powerupType selectedType = powerupType.Health;
         private SoundEffectInstance[] sfxPop = new SoundEffectInstance[3];
         private AudioEmitter bulletPosition = new AudioEmitter();
         private int aimSpeed = 1;
@@ -196,7 +198,7 @@ namespace FPS
 
         private void SetupSpawnPoints2(ContentManager content)
         {
-            PowerupEntities = content.Load<Powerups.Powerups>("Level/Powerups");
+            PowerupEntities = content.Load<global::Powerups.Powerups>("Level/Powerups");
 
             // Ids are positions in the Powerups list, assigned in asset order. Network pickup
             // messages carry this id, so every machine must load the same asset in the same order.
@@ -224,7 +226,7 @@ namespace FPS
                 // index for every entry.
                 Powerups.Add(p);
 
-                if (e.PowerupType == powerupType.PlayerSpawnPoint)
+                if (e.PowerupType == powerupType.SpawnPoint)
                 {
                     SpawnPoints.Add(new SpawnPoint(e.Position, e.Rotation));
                 }
@@ -448,7 +450,7 @@ namespace FPS
                         {
                             MessageBox mb = new MessageBox("Free Roam",
                                                            "You can't invite players when in free roam, you need to play online to invite friends",
-                                                           MessageBoxButtons.OkOnly,
+                                                           MessageBoxButtons.OK,
                                                            new Color(78, 146, 224));
                             Main.MessageBoxManager.AddMessageBox(mb);
                         }
@@ -472,7 +474,7 @@ namespace FPS
                     {
                         MessageBox mb = new MessageBox("Session Full",
                                                        "This game session is full, wait for someone to leave",
-                                                       MessageBoxButtons.OkOnly,
+                                                       MessageBoxButtons.OK,
                                                        new Color(78, 146, 224));
                         Main.MessageBoxManager.AddMessageBox(mb);
                     }
@@ -489,7 +491,7 @@ namespace FPS
                         {
                             MessageBox mb = new MessageBox("Free Roam",
                                                            "You can't invite players when in free roam, you need to play online to invite friends",
-                                                           MessageBoxButtons.OkOnly,
+                                                           MessageBoxButtons.OK,
                                                            new Color(78, 146, 224));
                             Main.MessageBoxManager.AddMessageBox(mb);
                         }
@@ -542,7 +544,7 @@ namespace FPS
             LGSE.Globals.InputState.Update();
         }
 
-        private void health_PickedUp(object sender, Powerups.powerupType type)
+        private void health_PickedUp(object sender, global::Powerups.powerupType type)
         {
             switch (type)
             {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using LGSE.Helpers;
-using AvatarCustomAnimation.Animation;
 using FPS.Entities;
 using FPS.Materials;
 using LGSE.Globals;

@@ -126,7 +126,7 @@ namespace FPS
                 strBullets.Append("-");
 
             strAmmoLeft.Remove(0, strAmmoLeft.Length);
-            if (player.Weapon == Weapons.Pistol)
+            if (player.Weapon == Weapons.HandGun)
                 strAmmoLeft.Append("max");
             else
                 strAmmoLeft.AppendWithoutGarbage(player.Totalbullets);

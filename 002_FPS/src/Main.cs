@@ -18,6 +18,7 @@ using LGSE;
 using FPS.Components;
 using FPS.Live;
 using System.Threading;
+using Globals = LGSE.Globals;
 
 namespace FPS
 {
@@ -101,11 +102,13 @@ namespace FPS
 
             if (GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height >= 720)
             {
-                Globals.ScreenSize = new ScreenSize(1280, 720);
+                Globals.ScreenSize.Width = 1280;
+                Globals.ScreenSize.Height = 720;
             }
             else
             {
-                Globals.ScreenSize = new ScreenSize(1280, 720);
+                Globals.ScreenSize.Width = 1280;
+                Globals.ScreenSize.Height = 720;
             }
 
             Graphics.PreferredBackBufferWidth = Globals.ScreenSize.Width;
@@ -248,7 +251,9 @@ namespace FPS
                 {
                     // Pins the loader to hardware thread 4 so it competes less with the game
                     // loop's thread.
+#if XBOX
                     System.Threading.Thread.CurrentThread.SetProcessorAffinity(new Int32[] { 4 });
+#endif
                     LoadThreaded();
                 }); ;
 

@@ -4,8 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FENVOLOR.Helpers;
-using FENVOLOR.Globals;
+using LGSE.Helpers;
+using LGSE.Globals;
 #endregion
 
 namespace FPS

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using FPS.Entities;
 using FPS.Materials;
 
@@ -73,25 +72,25 @@ namespace FPS
                 case powerupType.Shotgun:
                     model = new BasicModel("Weapons/ShotGunMesh");
                     break;
-                case powerupType.Uzi:
+                case powerupType.Chaingun:
                     model = new BasicModel("Weapons/Uzzimesh");
                     break;
-                case powerupType.speedBoost:
+                case powerupType.SpeedBoost:
                     model = new BasicModel("Weapons/SpeedWings");
                     break;
-                case powerupType.shutgun2:
+                case powerupType.Ammo:
                     model = new BasicModel("Weapons/BulletPickUpMesh");
                     break;
-                case powerupType.crossbow:
+                case powerupType.Crossbow:
                     model = new BasicModel("Weapons/CrossBowPickup");
                     break;
                 default:
                     break;
             }
 
-            // No model is created for powerupType.none, so every use of model is guarded by this
+            // No model is created for a spawn point, so every use of model is guarded by this
             // same test.
-            if (PowerupType != powerupType.none)
+            if (model != null)
             {
                 model.LoadContent(content);
 
@@ -128,16 +127,15 @@ namespace FPS
             // The box runs from 0.2 above Position to 0.8 above it, and 0.6 out on X and Z.
             BoundingBox = new BoundingBox(Position - new Vector3(0.6f, -0.2f, 0.6f), Position + new Vector3(0.6f, 0.8f, 0.6f));
 
-            if (PowerupType != powerupType.none)
+            if (model != null)
             {
                 model.Update(gameTime);
                 model.worldMatrix = world;
             }
 
             // The player box runs from 1.25 below the camera to 0.5 above it, 0.25 out on X and Z.
-            // It must lie wholly inside the pickup box, so merely touching the pickup does not
-            // count.
-            if (BoundingBox.Contains(new BoundingBox(Main.FPSCamera.WorldMatrix.Translation - new Vector3(0, 1, 0) - Vector3.One * 0.25f, Main.FPSCamera.WorldMatrix.Translation + new Vector3(0, 0.25f, 0) + Vector3.One * 0.25f)) == ContainmentType.Contains)
+            // Touching the pickup box is enough to take it.
+            if (BoundingBox.Contains(new BoundingBox(Main.FPSCamera.WorldMatrix.Translation - new Vector3(0, 1, 0) - Vector3.One * 0.25f, Main.FPSCamera.WorldMatrix.Translation + new Vector3(0, 0.25f, 0) + Vector3.One * 0.25f)) != ContainmentType.Disjoint)
             {
 
                 // The pickup is sent before the local effect is applied. In trial mode the
@@ -148,8 +146,6 @@ namespace FPS
 
                 switch (PowerupType)
                 {
-                    case powerupType.none:
-                        break;
                     case powerupType.GodMode:
                         Main.ScoreMessageDisplay.ShowMessage("GOD MODE", Color.Gold);
                         player.hasGodMode = true;
@@ -171,27 +167,27 @@ namespace FPS
                         handler(this, powerupType.Shotgun);
                         break;
 
-                    case powerupType.Uzi:
+                    case powerupType.Chaingun:
 
                         Main.ScoreMessageDisplay.ShowMessage("picked up the UZI", Color.Red);
-                        handler(this, powerupType.Uzi);
+                        handler(this, powerupType.Chaingun);
                         break;
 
-                    case powerupType.speedBoost:
+                    case powerupType.SpeedBoost:
                         Main.ScoreMessageDisplay.ShowMessage("SPEED!!!!!!", Color.Orange);
                         player.hasSpeedBoost = true;
-                        handler(this, powerupType.speedBoost);
+                        handler(this, powerupType.SpeedBoost);
                         break;
-                    case powerupType.shutgun2:
+                    case powerupType.Ammo:
                         Main.ScoreMessageDisplay.ShowMessage("picked up AMMO", Color.White);
-                        handler(this, powerupType.shutgun2);
+                        handler(this, powerupType.Ammo);
                         break;
-                    case powerupType.crossbow:
+                    case powerupType.Crossbow:
 
                         if (!Guide.IsTrialMode)
                         {
                             Main.ScoreMessageDisplay.ShowMessage("Crossbow!", Color.White);
-                            handler(this, powerupType.crossbow);
+                            handler(this, powerupType.Crossbow);
                         }
                         else
                         {
@@ -215,7 +211,7 @@ namespace FPS
                 return;
             }
            
-            if (PowerupType != powerupType.none)
+            if (model != null)
             {
                 model.Draw(Main.FPSCamera);
               

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
-using AvatarCustomAnimation.Animation;
 using LGSE.Helpers;
 using Microsoft.Xna.Framework;
 using FPS.Materials;

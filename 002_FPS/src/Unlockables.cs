@@ -4,15 +4,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
-using Microsoft.Xna.Framework.Storage;
-using FENVOLOR.Globals;
+using LGSE.Globals;
 using FPS.Materials;
 using BoxCollider;
-using FPS.Calculators;
 using FPS.Entities;
 using FPS.Effects;
-using AvatarCannon;
-using FENVOLOR.Helpers;
+using LGSE.Helpers;
 
 namespace FPS
 {

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Input;
 using System.Xml.Serialization;
 
 using LGSE.Helpers;
-using LGSE.Level;
 using FPS;
 using FPS.Entities;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using FPS.Entities;
 using LGSE.Helpers;
-using LGSE.Level;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;

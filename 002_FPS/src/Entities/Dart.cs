@@ -355,7 +355,7 @@ namespace FPS.Entities
             Vector3 pos = new Vector3();
             Vector3 newNormal = new Vector3();
 
-            if (collision.PointIntersect(startPosition, endPosition, ref time, ref pos, ref newNormal))
+            if (collision.PointIntersect(startPosition, endPosition, out time, out pos, out newNormal))
             {
                 normal = newNormal;
                 bullet.Position = pos;

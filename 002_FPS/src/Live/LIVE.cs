@@ -5,12 +5,10 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Content;
-using Avatar;
 using FPS.Helpers;
 using Powerups;
 using Microsoft.Xna.Framework.Graphics;
 using FPS.Entities;
-using Guns;
 
 namespace FPS.Live
 {
