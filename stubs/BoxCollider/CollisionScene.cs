@@ -141,7 +141,9 @@ namespace BoxCollider
                 if (i >= recurseLevel)
                     break;
 
-                Vector3 rest = move * (1f - time);
+                // What is left of the move (the backed-off part included, so none of the motion
+                // along the surface is lost).
+                Vector3 rest = move * (1f - travel / length);
                 Vector3 into = normal * Vector3.Dot(rest, normal);
                 move = (rest - into) * frictionFactor - into * bumpFactor;
             }
