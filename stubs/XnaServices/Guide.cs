@@ -73,7 +73,9 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
         {
-            Record("Game invite from " + player + " to " + Names(recipients));
+            string host = Microsoft.Xna.Framework.Net.NetworkSession.OfferInvite(player);
+            Record("Game invite from " + player + " to " + Names(recipients) + ": "
+                + (host == null ? "no network session to offer" : host + "'s session offered to the game processes here"));
         }
 
         public static void ShowParty(PlayerIndex player)
