@@ -562,6 +562,7 @@ namespace Microsoft.Xna.Framework.Net
                     End();
                     return;
                 }
+                hostConnection.PeerPort = newHost.PeerPort;
                 hostConnection.Send(Message(Rejoin, delegate(BinaryWriter w)
                 {
                     w.Write(port);
