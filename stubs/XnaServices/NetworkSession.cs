@@ -391,12 +391,13 @@ namespace Microsoft.Xna.Framework.Net
                     break;
                 case Rejoin:
                     int peerPort = r.ReadInt32();
-                    if (r.ReadString() == sessionId && !isHost && hostConnection != null)
+                    bool sameSession = r.ReadString() == sessionId;
+                    if (sameSession && !isHost && hostConnection != null)
                     {
                         // The member reconnecting saw the host go first.
                         HostLost();
                     }
-                    if (isHost)
+                    if (sameSession && isHost)
                     {
                         connection.PeerPort = peerPort;
                         peers.Add(connection);
