@@ -209,7 +209,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class SignedOutEventArgs : EventArgs
     {
-        public SignedOutEventArgs(SignedInGamer gamer)
+        internal SignedOutEventArgs(SignedInGamer gamer)
         {
             Gamer = gamer;
         }
