@@ -212,14 +212,10 @@ def mgcb():
              '/compress:False'] + ['/reference:../../%s/bin/Debug/net10.0/%s.dll' % r for r in (
              ('001_Powerups', 'Powerups'), ('stubs/CustomAvatarAnimation', 'XnaServices'),
              ('stubs/CustomAvatarAnimation', 'CustomAvatarAnimation'))]
-    for folder, _, files in sorted(os.walk(ROOT)):
-        for f in sorted(files):
-            ext = os.path.splitext(f)[1]
-            if ext in BUILD and '/obj/' not in folder + '/':
-                importer, processor, params = BUILD[ext]
-                rel = os.path.relpath(os.path.join(folder, f), ROOT)
-                lines += ['', '#begin ' + rel, '/importer:' + importer, '/processor:' + processor]
-                lines += ['/processorParam:' + p for p in params] + ['/build:' + rel]
+    sources = sorted(os.path.relpath(os.path.join(folder, f), ROOT) for folder, _, files in os.walk(ROOT) for f in files)
+    for ext, (importer, processor, params) in BUILD.items():
+        lines += ['', '/importer:' + importer, '/processor:' + processor] + ['/processorParam:' + p for p in params]
+        lines += ['/build:' + rel for rel in sources if rel.endswith(ext)]
     out('Content.mgcb', '\n'.join(lines) + '\n')
 
 
