@@ -4,7 +4,6 @@ using FPS.Entities;
 using LGSE.Helpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
 using Xunit;
 
 namespace FPS.Tests
