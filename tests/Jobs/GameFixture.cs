@@ -15,8 +15,9 @@ namespace FPS.Tests
 {
     /// <summary>
     /// The one game of the test process, started as Program does (Main, the virtual pad, Run) on a
-    /// thread of its own that owns the window and the GL context. A component of the game runs the
-    /// tests' work on that thread, one piece a frame, so tests step the real loop frame by frame.
+    /// thread of its own that owns the window and the GL context. The loop runs freely, as it does
+    /// for a player; a component of the game runs the tests' work on that thread, one piece a frame,
+    /// so a test waits for effects rather than counting frames.
     /// </summary>
     public sealed class GameFixture : GameComponent, IDisposable
     {
