@@ -1,4 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using FPS.Entities;
+using FPS.Helpers;
 using FPS.Live;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -9,14 +14,15 @@ using Xunit;
 namespace FPS.Tests
 {
     /// <summary>
-    /// Play Online and the invite, in the full version the test sets; a second session in the test
-    /// process plays the other gamer.
+    /// Play Online and the invite, in the full version the test sets; a session of the test process
+    /// plays the other gamer, its packets written by a LIVE of its own as the game writes them.
     /// </summary>
     public partial class JobTests
     {
         [Fact]
         public void J12_PlayOnlineFindsNothingHostsAndPlaysWithAnotherGamer()
         {
+            NetworkSession session = null;
             Guide.SimulateTrialMode = false;
             try
             {
@@ -25,11 +31,86 @@ namespace FPS.Tests
                 game.Choose("Play Online");
                 Assert.True(game.Until(() => Main.gameState == Main.GameState.gameplay, 1200));
                 Assert.True(game.Run(() => Main.Live.NetworkSession.IsHost));
+
+                // Another gamer finds the game's session and joins it.
+                SignedInGamer other = new SignedInGamer("Other", PlayerIndex.Two);
+                AvailableNetworkSession found = Await(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch,
+                    new[] { other }, new NetworkSessionProperties(), null, null), NetworkSession.EndFind).Single();
+                session = Await(NetworkSession.BeginJoin(found, null, null), NetworkSession.EndJoin);
+                LIVE live = new LIVE(NetworkSessionType.PlayerMatch) { NetworkSession = session };
+                Enemy enemy = null;
+                Assert.True(Until(session, () => (enemy = Main.Live.Enemies.FirstOrDefault(e => e.isEnabled)) != null));
+                Assert.Equal("Other", enemy.NetworkGamer.Gamertag);
+                Assert.True(Shown("Other has joined the game"));
+
+                // Its position puts its enemy there, walking; then a shot, a hit on the game's gamer, its death.
+                Player player = game.Field<Player>("localPlayer", game.Field<Gameplay>("gameplay"));
+                Vector3 at = game.Run(() => Main.FPSCamera.WorldMatrix.Translation + new Vector3(0, 0, 2));
+                live.SendPlayerPosition(new Vector2(0, 1), 0, Matrix.CreateTranslation(at), Vector3.Forward, false, false);
+                Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) < 0.5f));
+                Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) > 1f));
+                live.PlayerShoots(Weapons.HandGun, 7, 0, Vector2.Zero, 0, at, Vector3.Forward);
+                Assert.True(Until(session, () => game.Field<Dart[]>("darts", enemy).Any(d => d.isEnabled)));
+                live.Shot(Weapons.HandGun, session.Host, false);
+                Assert.True(Until(session, () => player.Health == 50));
+                live.Death(session.Host.Id, Weapons.HandGun, false);
+                Assert.True(Until(session, () => player.Score == 1 && enemy.isDead));
+                Assert.True(Shown(session.Host.Gamertag + " knocked out Other with a handgun"));
+
+                // The game's own position and a shot (RT) reach the other gamer.
+                game.Run(() => VirtualPad.VirtualGamePad.SetTriggers(0, 1));
+                Until(session, () => false, 4);
+                game.Run(() => VirtualPad.VirtualGamePad.SetTriggers(0, 0));
+                HashSet<NetworkState> received = new HashSet<NetworkState>();
+                PacketReader reader = new PacketReader();
+                Assert.True(Until(session, delegate
+                {
+                    while (session.LocalGamers[0].IsDataAvailable)
+                    {
+                        session.LocalGamers[0].ReceiveData(reader, out NetworkGamer sender);
+                        if (!sender.IsLocal)
+                            received.Add((NetworkState)reader.ReadByte());
+                    }
+                    return received.Contains(NetworkState.position) && received.Contains(NetworkState.shoot);
+                }));
+
+                // Back to the main menu from the pause menu: the game leaves and the other gamer hosts.
+                game.Press(Buttons.Start);
+                game.Press(Buttons.DPadUp);
+                game.Press(Buttons.A);
+                Assert.True(game.Until(() => Main.gameState == Main.GameState.mainMenu && Main.Live.NetworkSession == null));
+                Assert.True(Until(session, () => session.IsHost && session.AllGamers.Count == 1));
             }
             finally
             {
+                session?.Dispose();
                 Guide.SimulateTrialMode = true;
             }
         }
+
+        /// <summary>Ends an operation of the test's own session once done, stepping the game's frames meanwhile.</summary>
+        T Await<T>(IAsyncResult result, Func<IAsyncResult, T> end)
+        {
+            Assert.True(game.Until(() => result.IsCompleted));
+            return end(result);
+        }
+
+        /// <summary>Steps frames, pumping the test's session between them, until the condition holds.</summary>
+        bool Until(NetworkSession session, Func<bool> condition, int maxFrames = 300)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                session.Update();
+                if (game.Run(condition))
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>Whether a message with this text is on the score message display.</summary>
+        bool Shown(string text) => game.Run(() => game.Field<IEnumerable>("messages", Main.ScoreMessageDisplay).Cast<object>()
+            .Any(m => (string)m.GetType().GetField("Text").GetValue(m) == text));
+
+        static Vector2 Flat(Vector3 v) => new Vector2(v.X, v.Z);
     }
 }
