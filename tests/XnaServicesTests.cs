@@ -109,6 +109,7 @@ namespace FPS.Tests
 
                 NetworkSession joined = Wait(NetworkSession.BeginJoinInvited(new[] { accepted.Gamer }, null, null),
                     NetworkSession.EndJoinInvited, host);
+                joined.Update();
                 Assert.Equal("Inviter", joined.Host.Gamertag);
                 joined.Dispose();
             }

@@ -250,6 +250,11 @@ namespace Microsoft.Xna.Framework.Net
             foreach (NetworkGamer gamer in announce.ToArray())
             {
                 announce.Remove(gamer);
+                if (!all.Contains(gamer))
+                {
+                    // The gamers already in a session just joined enter its collections with their event.
+                    Add(gamer);
+                }
                 Raise(GamerJoined, new GamerJoinedEventArgs(gamer));
             }
             KeyValuePair<Connection, byte[]> message;
@@ -820,11 +825,15 @@ namespace Microsoft.Xna.Framework.Net
                     byte gamerId = r.ReadByte();
                     string gamertag = r.ReadString();
                     int peerPort = r.ReadInt32();
-                    session.Add(peerPort == port
+                    NetworkGamer gamer = peerPort == port
                         ? new LocalNetworkGamer(session, gamers[mine++], gamerId, port)
-                        : new NetworkGamer(gamertag, gamerId, peerPort, false));
+                        : new NetworkGamer(gamertag, gamerId, peerPort, false);
+                    if (gamer.IsLocal)
+                    {
+                        session.Add(gamer);
+                    }
+                    session.announce.Add(gamer);
                 }
-                session.announce.AddRange(session.all);
                 session.UpdateInfo();
                 connection.SetTimeout(0);
                 connection.PeerPort = hostPort;
