@@ -74,11 +74,8 @@ namespace FPS.Tests
                     return received.Contains(NetworkState.position) && received.Contains(NetworkState.shoot);
                 }));
 
-                // Back to the main menu from the pause menu: the game leaves and the other gamer hosts.
-                game.Press(Buttons.Start);
-                game.Press(Buttons.DPadUp);
-                game.Press(Buttons.A);
-                Assert.True(game.Until(() => Main.gameState == Main.GameState.mainMenu && Main.Live.NetworkSession == null));
+                // The game leaves and the other gamer hosts.
+                LeaveToMainMenu();
                 Assert.True(Until(session, () => session.IsHost && session.AllGamers.Count == 1));
             }
             finally
@@ -86,6 +83,46 @@ namespace FPS.Tests
                 session?.Dispose();
                 Guide.SimulateTrialMode = true;
             }
+        }
+
+        [Fact]
+        public void J13_AcceptedInviteJoinsThroughStorageAndTheOnlineMenu()
+        {
+            NetworkSession host = null;
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                game.ToMainMenu();
+                host = Await(NetworkSession.BeginCreate(NetworkSessionType.PlayerMatch, new[] { new SignedInGamer("Inviter", PlayerIndex.Three) },
+                    4, 0, new NetworkSessionProperties(), null, null), NetworkSession.EndCreate);
+                Guide.ShowGameInvite(PlayerIndex.Three, null);
+                GamerServicesComponent.SimulateInviteAccept();
+
+                // Storage is chosen again, then the fade to the online menu, where the join waits for the host.
+                Assert.True(game.Until(() => Main.gameState == Main.GameState.menuOnline, 1200));
+                Assert.True(Until(host, () => Main.gameState == Main.GameState.gameplay && Main.Live.NetworkSession != null));
+                Assert.Equal(Gamer.SignedInGamers[PlayerIndex.One].Gamertag, host.RemoteGamers.Single().Gamertag);
+                Assert.Equal("Inviter", game.Run(() => Main.Live.NetworkSession.Host.Gamertag));
+
+                LeaveToMainMenu();
+                Assert.True(Until(host, () => host.RemoteGamers.Count == 0));
+            }
+            finally
+            {
+                host?.Dispose();
+                Guide.SimulateTrialMode = true;
+                // Main keeps the invite flag for good, which would rejoin at every later storage choice.
+                Main.isNetworkInvite = false;
+            }
+        }
+
+        /// <summary>From gameplay to the main menu by the pause menu's last entry.</summary>
+        void LeaveToMainMenu()
+        {
+            game.Press(Buttons.Start);
+            game.Press(Buttons.DPadUp);
+            game.Press(Buttons.A);
+            Assert.True(game.Until(() => Main.gameState == Main.GameState.mainMenu && Main.Live.NetworkSession == null));
         }
 
         /// <summary>Ends an operation of the test's own session once done, stepping the game's frames meanwhile.</summary>
