@@ -346,6 +346,8 @@ namespace FPS
                 if (isNetworkInvite && !joinInviteOnceOnly)
                 {
                     joinInviteOnceOnly = true;
+                    // The invite is handled: later storage choices go to the main menu again.
+                    isNetworkInvite = false;
                     // Gameplay is reset before joining, so the invited match does not start from
                     // the previous round's state.
                     gameplay.Reset();
@@ -428,6 +430,7 @@ namespace FPS
             {
                 LGSE.MessageBoxes.MessageBox message = new LGSE.MessageBoxes.MessageBox("Trial Mode", "This is only available in the full version", LGSE.MessageBoxes.MessageBoxButtons.OK);
                 MessageBoxManager.AddMessageBox(message);
+                isNetworkInvite = false;
                 return;
             }
             Fade.FadeTo(GameState.menuOnline, 0.25f);

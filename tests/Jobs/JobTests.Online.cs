@@ -111,8 +111,6 @@ namespace FPS.Tests
             {
                 host?.Dispose();
                 Guide.SimulateTrialMode = true;
-                // Main keeps the invite flag for good, which would rejoin at every later storage choice.
-                Main.isNetworkInvite = false;
             }
         }
 
