@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
 """Writes the blank placeholder sources (PNG, WAV, OBJ/MTL, DDS, XML, .spritefont) and Content.mgcb
 beside this file. Run it, then build with mgcb (see the README)."""
+import math
 import os, struct, wave, zlib
 
 ROOT = os.path.dirname(os.path.abspath(__file__))
@@ -87,9 +88,15 @@ def dds_cube(name, size, faces):
     out(name, header + b''.join(bytes((b, g, r, 255)) * size * size for r, g, b in faces))
 
 
-def animation(name, seconds):
-    keys = ''.join('<Item><Bone>0</Bone><Time>PT%gS</Time><Transform>1 0 0 0 0 1 0 0 0 0 1 0 0 0 0 1</Transform></Item>'
-                   % t for t in (0, seconds))
+def animation(name, seconds, poses=()):
+    """Keys at 0 and at the length (identity on bone 0), plus (time, bone, x-angle in degrees, drop) poses:
+    bone-local turns about X (positive swings a limb forward) that the player blends between."""
+    def key(t, bone, degrees=0, drop=0):
+        c, s = math.cos(math.radians(degrees)), math.sin(math.radians(degrees))
+        return (t, bone, '<Item><Bone>%d</Bone><Time>PT%gS</Time><Transform>1 0 0 0 0 %g %g 0 0 %g %g 0 0 %g 0 1'
+                '</Transform></Item>' % (bone, t, c, s, -s, c, -drop))
+    ends = [(t, 0) for t in (0, seconds) if not any(p[:2] == (t, 0) for p in poses)]
+    keys = ''.join(k[2] for k in sorted([key(*p) for p in ends + list(poses)], key=lambda k: k[:2]))
     out('Avatars/%s.xml' % name, '''<XnaContent xmlns:A="CustomAvatarAnimation">
   <Asset Type="A:CustomAvatarAnimationData">
     <Name>%s</Name><Length>PT%gS</Length>
@@ -191,9 +198,18 @@ def main():
         '<EmissiveColor>0 0 0</EmissiveColor><SpecularColor>0 0 0</SpecularColor><SpecularPower>16</SpecularPower><Texture Null="true" />'
         '<VertexColorEnabled>false</VertexColorEnabled></Asset>\n</XnaContent>\n')
 
-    for name, seconds in (('Faint', 1.5), ('Run', 0.8), ('walk', 1), ('Shooting', 0.5), ('CrouchForward', 1),
-                          ('HandGunPos', 1), ('UzziPos', 1), ('ShotGunPos', 1), ('CrossBowAnimation', 1)):
-        animation(name, seconds)
+    def stride(length, angle, knee):
+        # Hips 2/3 swing opposite ways, knees 5/6 bend, shoulders 11/12 swing against the hips.
+        return [(length * i / 4, bone, sign * angle * (0, 1, 0, -1, 0)[i]) for i in range(5)
+                for bone, sign in ((2, 1), (3, -1), (12, 1), (11, -1))] + \
+               [(length * i / 4, bone, knee * (1 - abs((0, 1, 0, -1, 0)[i]))) for i in range(5) for bone in (5, 6)]
+    aim = [(t, 12, 80) for t in (0, 1)]
+    crouch = [(t, b, a) for t in (0, 1) for b, a in ((2, 70), (3, 70), (5, -110), (6, -110))] + [(0, 0, 0, 0.45), (1, 0, 0, 0.45)]
+    for name, seconds, poses in (('Faint', 1.5, [(1.5, 0, -90, 0.8)]), ('Run', 0.8, stride(0.8, 45, -60)),
+                                 ('walk', 1, stride(1, 25, -20)), ('Shooting', 0.5, aim), ('CrouchForward', 1, crouch),
+                                 ('HandGunPos', 1, aim), ('UzziPos', 1, aim), ('ShotGunPos', 1, aim),
+                                 ('CrossBowAnimation', 1, aim)):
+        animation(name, seconds, poses)
 
     mgcb()
 
