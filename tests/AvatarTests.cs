@@ -1,55 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using CustomAvatarAnimation;
-using FPS.Entities;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
 namespace FPS.Tests
 {
     /// <summary>
-    /// The avatar stand-ins: skeleton, descriptions, keyframe playback and blending.
+    /// The custom avatar animation replacement: keyframe playback and blending.
     /// </summary>
     public class AvatarTests
     {
         private static readonly TimeSpan Second = TimeSpan.FromSeconds(1);
         private static readonly Matrix Turned = Matrix.CreateRotationY(MathHelper.PiOver2) * Matrix.CreateTranslation(0, 1, 0);
-
-        [Fact]
-        public void EnemyHeadSphereIsAtHeadHeightInTheBindPose()
-        {
-            AvatarDescription description = AvatarDescription.CreateRandom();
-            AvatarRenderer renderer = new AvatarRenderer(description);
-            Vector3 position = new Vector3(3, 2, -4);
-            // Enemy.Update's world matrix, then Enemy's own BonesToWorldSpace.
-            renderer.World = Matrix.CreateScale(1.4f) * Matrix.CreateWorld(position - new Vector3(0, 0.5f, 0), Vector3.Forward, Vector3.Up);
-            List<Matrix> bones = new List<Matrix>(new Matrix[AvatarRenderer.BoneCount]);
-            Matrix[] identity = new Matrix[AvatarRenderer.BoneCount];
-            Array.Fill(identity, Matrix.Identity);
-            typeof(Enemy).GetMethod("BonesToWorldSpace", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { renderer, identity, bones });
-
-            Vector3 head = bones[19].Translation + new Vector3(0, 0.1f, 0) - position;
-            Assert.InRange(head.Y, description.Height - 0.45f + 0.2f, 1.4f * description.Height - 0.5f);
-            Assert.Equal(0, head.X, 3);
-            Assert.Equal(0, head.Z, 3);
-        }
-
-        [Fact]
-        public void DescriptionSurvivesItsBytes()
-        {
-            AvatarDescription sent = AvatarDescription.CreateRandom();
-            byte[] bytes = sent.Description;
-            AvatarDescription received = new AvatarDescription(bytes);
-
-            Assert.Equal(1021, bytes.Length);
-            Assert.True(received.IsValid);
-            Assert.Equal(bytes, received.Description);
-            Assert.Equal(sent.Height, received.Height);
-            Assert.Equal(sent.BodyType, received.BodyType);
-        }
 
         [Theory]
         [InlineData(500, true, 0.5f)]

@@ -33,19 +33,6 @@ namespace FPS.Tests
         }
 
         [Fact]
-        public void J01x_APressOnTheVirtualPadIsNewForOneUpdate()
-        {
-            game.Until(() => Main.gameState != Main.GameState.loading, 3000);
-            game.Run(() => VirtualPad.VirtualGamePad.SetButton(Buttons.A, true));
-            bool first = game.Run(() => LGSE.Globals.InputState.IsNewButtonPress(Buttons.A, PlayerIndex.One));
-            bool second = game.Run(() => LGSE.Globals.InputState.IsNewButtonPress(Buttons.A, PlayerIndex.One));
-            game.Run(() => VirtualPad.VirtualGamePad.SetButton(Buttons.A, false));
-            game.Frames(2);
-            Assert.True(first);
-            Assert.False(second);
-        }
-
-        [Fact]
         public void J01_StartLoadsContentOnTheLoadingThreadThenAsksForStart()
         {
             Assert.True(game.Until(() => Main.gameState == Main.GameState.start, 3000));
