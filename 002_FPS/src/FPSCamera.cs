@@ -453,7 +453,7 @@ namespace FPS
 
                 if (isCrouching == true)
                 {
-                    this.box = new CollisionBox(new Vector3(-playerWidth, -playerHeight, -playerWidth), new Vector3(playerWidth, 0.5f, playerWidth));
+                    this.box = new CollisionBox(new Vector3(-playerWidth, -playerHeight + stepHeight, -playerWidth), new Vector3(playerWidth, 0.5f, playerWidth));
                 }
 
                 if (isCrouching == false)

@@ -363,12 +363,10 @@ namespace FPS
         }
 
         /// <summary>
-        /// Counts the clip as full before the reload animation, so Update's ammo step then moves no
-        /// reserve rounds.
+        /// Starts the reload animation; Update's ammo step then refills the clip from the reserve.
         /// </summary>
         public void Reload()
         {
-            bulletsFired = 0;
             isReloading = true;
         }
     }

@@ -49,8 +49,8 @@ namespace FPS
             if (Main.isLoadingGame)
             {
                 // Drawn twice, the second 2 px up and to the left, to give a drop shadow.
-                spriteBatch.DrawString(font, "loading...", new Vector2(640 - font.MeasureString("loading..").X / 2, 560), Color.Black);                
-                spriteBatch.DrawString(font, "loading...", new Vector2(640 - font.MeasureString("loading..").X / 2, 560) - new Vector2(2), Color.White);
+                spriteBatch.DrawString(font, "loading...", new Vector2(640 - font.MeasureString("loading...").X / 2, 560), Color.Black);                
+                spriteBatch.DrawString(font, "loading...", new Vector2(640 - font.MeasureString("loading...").X / 2, 560) - new Vector2(2), Color.White);
             }
             else
             {

@@ -351,8 +351,9 @@ namespace FPS
                     // Gameplay is reset before joining, so the invited match does not start from
                     // the previous round's state.
                     gameplay.Reset();
-                    Live.AcceptInvite(inviteArgs);
+                    // The joining box goes first, so a join that fails at once can take it down.
                     MessageBoxManager.AddMessageBox(joinSession);
+                    Live.AcceptInvite(inviteArgs);
                 }
             }
         }
@@ -402,9 +403,14 @@ namespace FPS
                 HideAll();
             }
 
-            gameState = Main.GameState.start;
+            // While the loading thread still loads the gameplay content, the loading screen stays;
+            // that thread moves on to start once it is done.
+            if (gameState != Main.GameState.loading)
+            {
+                gameState = Main.GameState.start;
+                isLoadingGame = false;
+            }
             musicEngine.PlaySong("MenuMusic", 1f);
-            isLoadingGame = false;
         }
 
         /// <summary>

@@ -657,12 +657,12 @@ namespace FPS
             // Health is clamped to 0 below. An overkill such as 50 - 100 = -50 is shown as 0.
             if(Health <= 0)
             {
-                // shotGamer is looked up by id and then dereferenced for its Gamertag when
-                // building the kill message.
+                // shotGamer is looked up by id for its Gamertag in the kill message; it is null
+                // when that gamer has already left the session.
                 NetworkGamer shotGamer = Main.Live.NetworkSession.FindGamerById(shotBye);
                 for (int i = 0; i < enemies.Length; i++)
                 {
-                    if (enemies[i].NetworkGamer == shotGamer)
+                    if (shotGamer != null && enemies[i].NetworkGamer == shotGamer)
                         enemies[i].Score++;
                 }
             
@@ -672,6 +672,10 @@ namespace FPS
 
                 isDead = true;
                 Health = 0;
+
+                // A gamer who has left has no gamertag to name in the kill message.
+                if (shotGamer == null)
+                    return;
 
                 if (isHeadshot)
                 {
@@ -1223,8 +1227,8 @@ namespace FPS
 
         /// <summary>
         /// Guns are drawn with their own view angle, 30 degrees when dead or the trigger zoom
-        /// otherwise, and the camera angle is restored afterwards. The early return for
-        /// non-gameplay states skips that restore, leaving the overlay angle in place.
+        /// otherwise, and the camera angle is restored afterwards, also on the early return for
+        /// non-gameplay states.
         /// </summary>
         public void DrawOverlay(GameTime gameTime, SpriteBatch spriteBatch)
         {
@@ -1236,6 +1240,7 @@ namespace FPS
                 Main.FPSCamera.Angle = MathHelper.ToRadians(45 - MathHelper.SmoothStep(0, 15, InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left));
             if (Main.gameState != Main.GameState.gameplay)
             {
+                Main.FPSCamera.Angle = angle;
                 return;
     
             }

@@ -27,6 +27,8 @@ namespace LGSE.Live
 
         public event EventHandler<OperationCompletedEventArgs> OperationCompleted;
 
+        public bool HasCompleted { get { return hasCompleted; } }
+
         public ThreadSession(IAsyncResult asyncResult)
         {
             this.asyncResult = asyncResult;

@@ -101,7 +101,8 @@ namespace FPS.Tests
 
         /// <summary>
         /// The uzi pickup adds one clip (20) to the reserve and switches to the uzi; X reloads the
-        /// fired darts from the reserve; further pickups stop at a reserve of 40.
+        /// fired darts from the reserve, and so does a reload the game starts; further pickups stop
+        /// at a reserve of 40.
         /// </summary>
         [Fact]
         public void J04c_UziPickupFiresReloadsFromTheReserveAndCapsIt()
@@ -121,6 +122,14 @@ namespace FPS.Tests
             game.Press(Buttons.X);
             Assert.True(game.Until(() => !player.isReloading && player.RemainingBulletsInClip == 20, 300));
             Assert.Equal(20 - fired, game.Run(() => player.Totalbullets));
+
+            game.Run(() => VirtualGamePad.SetTriggers(0, 1));
+            game.Until(() => player.RemainingBulletsInClip <= 15, 120);
+            game.Run(() => VirtualGamePad.SetTriggers(0, 0));
+            int again = 20 - game.Run(() => player.RemainingBulletsInClip);
+            game.Run(() => player.chaingGun.Reload());
+            Assert.True(game.Until(() => !player.isReloading && player.RemainingBulletsInClip == 20, 300));
+            Assert.Equal(20 - fired - again, game.Run(() => player.Totalbullets));
 
             game.Run(() => { player.PickupUzi(); player.PickupUzi(); });
             Assert.Equal(40, game.Run(() => player.Totalbullets));

@@ -49,6 +49,21 @@ namespace FPS.Tests
                 live.SendPlayerPosition(new Vector2(0, 1), 0, Matrix.CreateTranslation(at), Vector3.Forward, false, false);
                 Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) < 0.5f));
                 Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) > 1f));
+
+                // A third gamer joins, sprints (its own avatar runs) and leaves.
+                SignedInGamer third = new SignedInGamer("Third", PlayerIndex.Three);
+                found = Await(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch,
+                    new[] { third }, new NetworkSessionProperties(), null, null), NetworkSession.EndFind).Single();
+                byte gone;
+                using (NetworkSession thirds = Await(NetworkSession.BeginJoin(found, null, null), NetworkSession.EndJoin))
+                {
+                    gone = thirds.LocalGamers[0].Id;
+                    Enemy runner = null;
+                    Assert.True(Until(thirds, () => (runner = Main.Live.Enemies.FirstOrDefault(e => e.isEnabled && e != enemy)) != null));
+                    new LIVE(NetworkSessionType.PlayerMatch) { NetworkSession = thirds }.SendPlayerPosition(new Vector2(0, 1), 0, Matrix.CreateTranslation(at), Vector3.Forward, false, true);
+                    Assert.True(Until(thirds, () => runner.currentType == Enemy.AnimationType.Run && enemy.currentType != Enemy.AnimationType.Run));
+                }
+                Assert.True(Until(session, () => Main.Live.Enemies.Count(e => e.isEnabled) == 1));
                 live.PlayerShoots(Weapons.HandGun, 7, 0, Vector2.Zero, 0, at, Vector3.Forward);
                 Assert.True(Until(session, () => game.Field<Dart[]>("darts", enemy).Any(d => d.isEnabled)));
                 live.Shot(Weapons.HandGun, session.Host, false);
@@ -73,6 +88,10 @@ namespace FPS.Tests
                     }
                     return received.Contains(NetworkState.position) && received.Contains(NetworkState.shoot);
                 }));
+
+                // A lethal headshot from the gamer who has left still knocks the game's gamer out.
+                game.Run(() => player.GotHit(gone, Weapons.HandGun, true, Main.Live.Enemies));
+                Assert.True(game.Run(() => player.isDead && player.Health == 0));
 
                 // The game leaves and the other gamer hosts.
                 LeaveToMainMenu();

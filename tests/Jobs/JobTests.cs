@@ -35,7 +35,10 @@ namespace FPS.Tests
         [Fact]
         public void J01_StartLoadsContentOnTheLoadingThreadThenAsksForStart()
         {
+            // A sign-out while the content loads keeps the loading screen until the loading is done.
+            GamerServicesComponent.SimulateSignOut();
             Assert.True(game.Until(() => Main.gameState == Main.GameState.start, 3000));
+            Assert.NotNull(game.Run(() => Main.LiveDisplayMessage));
             Assert.False(Main.isLoadingGame);
         }
 

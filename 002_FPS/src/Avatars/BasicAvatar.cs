@@ -131,8 +131,8 @@ namespace FPS.Avatars
                 {
                     if (!Main.FPSCamera.onGround)
                     {
-                        // The jump, left stick and trigger tilts are each overwritten by the
-                        // health tilt below, and only the death tilt replaces it.
+                        // The jump, left stick and trigger tilts are each kept under the health
+                        // tilt below, and only the death tilt replaces them.
                         finalBoneTransforms[neckBone[i]] = animations[0].BoneTransforms[neckBone[i]] * Matrix.CreateRotationX(MathHelper.ToRadians(-5));
                     }
                     if(LGSE.Globals.InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer.Value].IsButtonDown(Buttons.LeftStick))
@@ -143,9 +143,9 @@ namespace FPS.Avatars
                     {
                         finalBoneTransforms[neckBone[i]] = animations[0].BoneTransforms[neckBone[i]] * Matrix.CreateRotationZ(MathHelper.ToRadians(5));
                     }
-                    // Replaces, not adds to, any tilt above, so the head tilt set every frame is
-                    // the health angle unless dead.
-                    finalBoneTransforms[neckBone[i]] = animations[0].BoneTransforms[neckBone[i]] * Matrix.CreateRotationX(MathHelper.ToRadians(AngleY));
+                    // Adds to any tilt above, so the head tilt set every frame includes the
+                    // health angle unless dead.
+                    finalBoneTransforms[neckBone[i]] = finalBoneTransforms[neckBone[i]] * Matrix.CreateRotationX(MathHelper.ToRadians(AngleY));
 
                     if (isDead)
                     {
@@ -424,6 +424,8 @@ namespace FPS.Avatars
                 if (avatarDescription.IsValid)
                 {
                     // initialize avatar renderer 
+                    if (avatarRenderer != null)
+                        avatarRenderer.Dispose();
                     avatarRenderer = new AvatarRenderer(avatarDescription, true);
                 }
                 else
@@ -443,7 +445,9 @@ namespace FPS.Avatars
 
             // generate random avatar description
             avatarDescription = AvatarDescription.CreateRandom();
-            // initialize avatar renderer for this avatar
+            // initialize avatar renderer for this avatar, in place of the one before
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
             // load the standing animation for avatar
             avatarAnimation = new AvatarAnimation(AvatarAnimationPreset.Stand3);

@@ -98,7 +98,9 @@ namespace FPS.Avatars
 
             // generate random avatar description
             avatarDescription = AvatarDescription.CreateRandom();
-            // initialize avatar renderer for this avatar
+            // initialize avatar renderer for this avatar, in place of the one before
+            if (avatarRenderer != null)
+                avatarRenderer.Dispose();
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
             // load the standing animation for avatar
             avatarAnimation = new AvatarAnimation(AvatarAnimationPreset.Stand3);
@@ -212,7 +214,7 @@ namespace FPS.Avatars
 
         }
         /// <summary>
-        /// Unlike LoadAvatar, this swaps the renderer without disposing the old one.
+        /// Like LoadAvatar, this disposes the old renderer before building the new one.
         /// </summary>
         private void LoadAvatarDescription(IAsyncResult result)
         {
@@ -229,6 +231,8 @@ namespace FPS.Avatars
                 if (avatarDescription.IsValid)
                 {
                     // initialize avatar renderer 
+                    if (avatarRenderer != null)
+                        avatarRenderer.Dispose();
                     avatarRenderer = new AvatarRenderer(avatarDescription, true);
                 }
                 else

@@ -52,10 +52,11 @@ namespace FPS.Entities
         }
         public virtual void Draw(Camera camera, Effect effect)
         {
-            // Swaps in the given effect only for this draw: the mesh parts' own effects are saved
-            // first and put back after, so later draws see the original effects.
+            // Swaps in a copy of the given effect per part only for this draw, so each part keeps
+            // its own texture and colour: the mesh parts' own effects are saved first and put back
+            // after, so later draws see the original effects.
             CacheEffects();
-            SetModelEffect(effect,false);
+            SetModelEffect(effect,true);
             Draw(camera.ViewMatrix,camera.ProjectionMatrix,camera.Position);
             RestoreEffects();
             }

@@ -314,9 +314,11 @@ namespace FPS.Entities
             avatarDescription = new AvatarDescription(avatarDesc);
 
             // If the received description is invalid, the previous renderer, a random avatar from
-            // LoadContent, is kept.
+            // LoadContent, is kept; else it is disposed and replaced.
             if (avatarDescription.IsValid)
             {
+                if (avatarRenderer != null)
+                    avatarRenderer.Dispose();
                 avatarRenderer = new AvatarRenderer(avatarDescription, true);
             }
         }
@@ -417,7 +419,7 @@ namespace FPS.Entities
             }
 
             if(camera.isSprinting && !isDead && !isCrouching)
-                enemies[0].PlayLegAnimation(AnimationType.Run, true);
+                PlayLegAnimation(AnimationType.Run, true);
 
             if (avatarRenderer.State == AvatarRendererState.Ready)
             {
@@ -638,10 +640,9 @@ namespace FPS.Entities
 
         public void PlayArmsAnimation(AnimationType animation, bool isLooped)
         {
-            // This checks against the leg type, not currentUpperBodyType. So an upper animation
-            // that matches the current leg animation is never started, and repeating the same
-            // upper animation restarts the blend.
-            if (animation == currentType)
+            // Asking for the upper animation already playing does nothing, so a repeat does not
+            // restart the blend.
+            if (animation == currentUpperBodyType)
                 return;
 
             blendedUpperAnimation.Play(animations[(int)animation]);
@@ -718,12 +719,13 @@ namespace FPS.Entities
                 }
                 else
                 {
-                    // if jumping, eyes look up
+                    // if jumping, eyes look up, and the mood in eyes stays
+                    AvatarEye eye = eyes;
                     if (!Main.FPSCamera.onGround)
-                        eyes = AvatarEye.LookUp;
+                        eye = AvatarEye.LookUp;
 
-                    expression.LeftEye = eyes;
-                    expression.RightEye = eyes;
+                    expression.LeftEye = eye;
+                    expression.RightEye = eye;
                 }
 
                 expression.LeftEyebrow = AvatarEyebrow.Neutral;

@@ -38,8 +38,8 @@ namespace FPS.Entities
             lightFlares = new OcclusionItem[model.Meshes.Count];
             for (int i = 0; i < model.Meshes.Count; i++)
             {
-                // Flare position is the bone translation in model space only; the entity's world
-                // matrix is not applied.
+                // Flare position is the bone translation in model space; Draw places it with the
+                // entity's world matrix.
                 chronaPositions[i] = modelTransforms[model.Meshes[i].ParentBone.Index].Translation;
                 lightFlares[i] = new OcclusionItem();
                 lightFlares[i].LoadContent(content);
@@ -62,9 +62,8 @@ namespace FPS.Entities
                     if (cEffect is BasicEffect)
                     {
                         BasicEffect efc = (BasicEffect)cEffect;
-                        // World is multiplied in the opposite order to BasicModel.Draw: the entity
-                        // transform is applied before the bone transform.
-                        efc.World =  worldMatrix * modelTransforms[mesh.ParentBone.Index];
+                        // Bone transform first, then the entity's world matrix, as in BasicModel.Draw.
+                        efc.World =  modelTransforms[mesh.ParentBone.Index] * worldMatrix;
                         efc.View = camera.ViewMatrix;
                         efc.Projection = camera.ProjectionMatrix;
                         efc.DiffuseColor = new Vector3(0.75f,0.75f,0.75f);  //FENVOLOR Fix.
@@ -89,7 +88,7 @@ namespace FPS.Entities
                 }
                 // i counts meshes, not mesh parts, matching the one flare per mesh built in
                 // LoadContent.
-                lightFlares[i].Draw(gameTime, chronaPositions[i], camera);
+                lightFlares[i].Draw(gameTime, Vector3.Transform(chronaPositions[i], worldMatrix), camera);
 
                 // The mesh is drawn only when its flare reports isOccluded.
                 if(lightFlares[i].isOccluded)

@@ -330,6 +330,8 @@ namespace FPS.Live
                 {
                     threads[i].Update(game);
                 }
+                // A finished operation has raised its event: it is watched no more.
+                threads.RemoveAll(t => t.HasCompleted);
             }
 
         }
@@ -471,7 +473,7 @@ namespace FPS.Live
             }
             catch (Exception e2)
             {
-
+                JoinSessionEvent(this, false, e2.Message);
             }
         }
 
