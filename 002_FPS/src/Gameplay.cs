@@ -299,6 +299,10 @@ namespace FPS
                 }
             }
 
+            // A killer who has already left the session has no gamertag to name.
+            if (killer == null)
+                return;
+
             if(isHeadshot)
             {
                 // A headshot message takes priority over the weapon message. A weapon with no case

@@ -50,7 +50,8 @@ namespace FPS.Tests
                 Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) < 0.5f));
                 Assert.True(Until(session, () => Vector2.Distance(Flat(enemy.Position), Flat(at)) > 1f));
 
-                // A third gamer joins, sprints (its own avatar runs) and leaves.
+                // A third gamer joins, sprints (its own avatar runs) and leaves; then the other gamer
+                // reports being knocked out by it.
                 SignedInGamer third = new SignedInGamer("Third", PlayerIndex.Three);
                 found = Await(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch,
                     new[] { third }, new NetworkSessionProperties(), null, null), NetworkSession.EndFind).Single();
@@ -64,6 +65,8 @@ namespace FPS.Tests
                     Assert.True(Until(thirds, () => runner.currentType == Enemy.AnimationType.Run && enemy.currentType != Enemy.AnimationType.Run));
                 }
                 Assert.True(Until(session, () => Main.Live.Enemies.Count(e => e.isEnabled) == 1));
+                live.Death(gone, Weapons.HandGun, false);
+                Assert.True(Until(session, () => enemy.isDead));
                 live.PlayerShoots(Weapons.HandGun, 7, 0, Vector2.Zero, 0, at, Vector3.Forward);
                 Assert.True(Until(session, () => game.Field<Dart[]>("darts", enemy).Any(d => d.isEnabled)));
                 live.Shot(Weapons.HandGun, session.Host, false);
