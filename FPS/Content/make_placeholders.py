@@ -226,7 +226,7 @@ def mgcb():
     """Content.mgcb: the .xnb files go beside their sources; the XML types come from the projects' built dlls."""
     lines = ['/outputDir:.', '/intermediateDir:../obj/Content', '/platform:DesktopGL', '/profile:HiDef',
              '/compress:False'] + ['/reference:../../%s/bin/Debug/net10.0/%s.dll' % r for r in (
-             ('001_Powerups', 'Powerups'), ('stubs/CustomAvatarAnimation', 'XnaServices'),
+             ('Powerups', 'Powerups'), ('stubs/CustomAvatarAnimation', 'XnaServices'),
              ('stubs/CustomAvatarAnimation', 'CustomAvatarAnimation'))]
     sources = sorted(os.path.relpath(os.path.join(folder, f), ROOT) for folder, _, files in os.walk(ROOT) for f in files)
     for ext, (importer, processor, params) in BUILD.items():
