@@ -24,7 +24,7 @@ namespace FPS
         public Matrix ViewMatrix;
         public Matrix ProjectionMatrix;
 
-        public BoundingFrustum ViewFrustrum;
+        public BoundingFrustum ViewFrustum;
 
         protected Vector3 mRight;
         protected Vector3 mUp;
@@ -94,7 +94,7 @@ namespace FPS
             {
                 nearPlane = value;
                 ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(Angle, Aspect, NearPlane, FarPlane);
-                ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+                ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
             }
         }
 
@@ -105,7 +105,7 @@ namespace FPS
             {
                 farPlane = value;
                 ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(Angle, Aspect, NearPlane, FarPlane);
-                ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+                ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
             }
         }
 
@@ -116,7 +116,7 @@ namespace FPS
             {
                 angle = value;
                 ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(Angle, Aspect, NearPlane, FarPlane);
-                ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+                ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
             }
         }
 
@@ -127,7 +127,7 @@ namespace FPS
             {
                 aspect = value;
                 ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(Angle, Aspect, NearPlane, FarPlane);
-                ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+                ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
             }
         }
 
@@ -147,7 +147,7 @@ namespace FPS
             WorldMatrix = Matrix.Invert(ViewMatrix);
 
             // our view frustum
-            ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+            ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
 
             width *= 0.5f;
             height *= 0.5f;
@@ -200,7 +200,7 @@ namespace FPS
             upDownRot = 0;
             WorldMatrix = transform;
             ViewMatrix = Matrix.Invert(WorldMatrix);
-            ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+            ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
         }
 
         public void KickBack(float amount)
@@ -565,7 +565,7 @@ namespace FPS
             if (isCamera)
             {
                 ViewMatrix = Matrix.Invert(WorldMatrix);
-                ViewFrustrum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
+                ViewFrustum = new BoundingFrustum(ViewMatrix * ProjectionMatrix);
             }
 
             this.mUp = WorldMatrix.Up;

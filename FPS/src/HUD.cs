@@ -45,10 +45,10 @@ namespace FPS
             // are reset through ResetRound.
             results.NextRound += new ShowResults.FiredNextRoundStarts (results_NextRound);
             
-            SoundEffect sfxCoundownLoad = content.Load<SoundEffect>("SFX/beep");
+            SoundEffect sfxCountdownLoad = content.Load<SoundEffect>("SFX/beep");
             SoundEffect sfxEnd = content.Load<SoundEffect>("SFX/Gold");
             sfxEnded = sfxEnd.CreateInstance();
-            sfxCountdown = sfxCoundownLoad.CreateInstance();
+            sfxCountdown = sfxCountdownLoad.CreateInstance();
 
         }
 

@@ -822,7 +822,7 @@ namespace FPS
             availableSessionMenu.createSession.ClickEnd += new LGSE.MessageBoxes.Button.FiredEvent(createSession_ClickEnd);
             availableSessionMenu.createPrivateSession.ClickEnd += new LGSE.MessageBoxes.Button.FiredEvent(createPrivateSession_ClickEnd);
 
-            Live.StartSearchingForSessionSessionEvent += new LIVE.FiredStartSearchForSessionEvent(Live_StartSearchingForSessionSessionEvent);
+            Live.StartSearchingForSessionEvent += new LIVE.FiredStartSearchForSessionEvent(Live_StartSearchingForSessionEvent);
             Live.SearchResults += new LIVE.FiredNetworkSearchResults(Live_SearchResults);
             Live.StartCreateSessionEvent += new LIVE.FiredCreateSessionEvent(Live_StartCreateSessionEvent);
             Live.CreateSessionEvent += new LIVE.FiredSessionCreatedEvent(Live_CreateSessionEvent);
@@ -973,7 +973,7 @@ namespace FPS
             }
         }
 
-        void Live_StartSearchingForSessionSessionEvent(object sender)
+        void Live_StartSearchingForSessionEvent(object sender)
         {
             MessageBoxManager.AddMessageBox(searching);
         }

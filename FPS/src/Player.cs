@@ -41,7 +41,7 @@ namespace FPS
         Weapons NextWeapon = Weapons.HandGun;
         internal Handgun handgun = new Handgun();
         internal Shotgun shotgun = new Shotgun();
-        internal Chaingun chaingGun = new Chaingun();
+        internal Chaingun chaingun = new Chaingun();
         internal Crossbow crossbow = new Crossbow();
         FadeTimer godModeTimer = new FadeTimer();
         FadeTimer speedBoostTimer = new FadeTimer();
@@ -133,9 +133,9 @@ namespace FPS
             shotgun.LoadContent(content);
             shotgun.GunLowered += new Gun.FiredEvent(shotgun_GunLowered);
             shotgun.NoAmmo += new Gun.FiredEventGunEmpty(shotgun_NoAmmo);
-            chaingGun.LoadContent(content);
-            chaingGun.GunLowered += new Gun.FiredEvent(chaingGun_GunLowered);
-            chaingGun.NoAmmo += new Gun.FiredEventGunEmpty(chaingGun_NoAmmo);
+            chaingun.LoadContent(content);
+            chaingun.GunLowered += new Gun.FiredEvent(chaingun_GunLowered);
+            chaingun.NoAmmo += new Gun.FiredEventGunEmpty(chaingun_NoAmmo);
             crossbow.LoadContent(content);
             crossbow.GunLowered += new Gun.FiredEvent(crossbow_GunLowered);
             crossbow.NoAmmo += new Crossbow.FiredEventGunEmpty(crossbow_NoAmmo);
@@ -195,9 +195,9 @@ namespace FPS
             Totalbullets = 0;
             handgun.bulletsFired = 0;
             shotgun.bulletsFired = 0;
-            chaingGun.bulletsFired = 0;
+            chaingun.bulletsFired = 0;
             shotgun.TotalAmmo = 0;
-            chaingGun.TotalAmmo = 0;
+            chaingun.TotalAmmo = 0;
             crossbow.TotalAmmo = 0;
             Weapon = Weapons.HandGun;
             // Clears any half-finished lower so the handgun is shown raised, even if the player
@@ -218,22 +218,22 @@ namespace FPS
         /// </summary>
         public void PickupUzi()
         {
-            chaingGun.TotalAmmo += chaingGun.ClipSize;
-            if (chaingGun.TotalAmmo > 40)
+            chaingun.TotalAmmo += chaingun.ClipSize;
+            if (chaingun.TotalAmmo > 40)
             {
-                chaingGun.TotalAmmo = 40;
+                chaingun.TotalAmmo = 40;
 
             }
             // Reloads only when the clip is completely empty. A partly used clip keeps its count.
-            if (chaingGun.bulletsFired == chaingGun.ClipSize)
+            if (chaingun.bulletsFired == chaingun.ClipSize)
             {
-                chaingGun.Reload();
+                chaingun.Reload();
             }
             if (Weapon != Weapons.Chaingun)
             {
                 // Zeroing bulletsFired gives a full clip on the switch. When already holding the
                 // chaingun this branch is skipped, so the clip is not refilled.
-                chaingGun.bulletsFired = 0;
+                chaingun.bulletsFired = 0;
                 sfxChangeGun.Volume = 0.1f; ;
                 NextWeapon = Weapons.Chaingun;
                 switch (Weapon)
@@ -293,7 +293,7 @@ namespace FPS
                         sfxChangeGun.Play();
                         break;
                     case Weapons.Chaingun:
-                        chaingGun.changeGunOut = !chaingGun.changeGunOut;
+                        chaingun.changeGunOut = !chaingun.changeGunOut;
                         sfxChangeGun.Play();
                         break;
                     case Weapons.Crossbow:
@@ -336,7 +336,7 @@ namespace FPS
                         sfxChangeGun.Play();
                         break;
                     case Weapons.Chaingun:
-                        chaingGun.changeGunOut = !chaingGun.changeGunOut;
+                        chaingun.changeGunOut = !chaingun.changeGunOut;
                         sfxChangeGun.Play();
                         break;
                     case Weapons.Crossbow:
@@ -358,10 +358,10 @@ namespace FPS
                 shotgun.TotalAmmo = 75;
 
             }
-            chaingGun.TotalAmmo += 40;
-            if (chaingGun.TotalAmmo > 40)
+            chaingun.TotalAmmo += 40;
+            if (chaingun.TotalAmmo > 40)
             {
-                chaingGun.TotalAmmo = 40;
+                chaingun.TotalAmmo = 40;
 
             }
             crossbow.TotalAmmo += 5;
@@ -381,9 +381,9 @@ namespace FPS
                     }
                     break;
                 case Weapons.Chaingun:
-                    if (chaingGun.bulletsFired == chaingGun.ClipSize)
+                    if (chaingun.bulletsFired == chaingun.ClipSize)
                     {
-                        chaingGun.Reload();
+                        chaingun.Reload();
                     }
                     break;
                 case Weapons.Crossbow:
@@ -419,12 +419,12 @@ namespace FPS
                     break;
                 case Weapons.Chaingun:
                     Weapon = Weapons.Chaingun;
-                    chaingGun.changeGunOut = false;
-                    chaingGun.isVisible = true;
-                    if (chaingGun.TotalAmmo > 0)
+                    chaingun.changeGunOut = false;
+                    chaingun.isVisible = true;
+                    if (chaingun.TotalAmmo > 0)
                     {
-                        if (chaingGun.bulletsFired == chaingGun.ClipSize)
-                            chaingGun.Reload();
+                        if (chaingun.bulletsFired == chaingun.ClipSize)
+                            chaingun.Reload();
                     }
                     break;
                 case Weapons.Crossbow:
@@ -459,12 +459,12 @@ namespace FPS
                     break;
                 case Weapons.Chaingun:
                     Weapon = Weapons.Chaingun;
-                    chaingGun.changeGunOut = false;
-                    chaingGun.isVisible = true;
-                    if (chaingGun.TotalAmmo > 0)
+                    chaingun.changeGunOut = false;
+                    chaingun.isVisible = true;
+                    if (chaingun.TotalAmmo > 0)
                     {
-                        if (chaingGun.bulletsFired == chaingGun.ClipSize)
-                            chaingGun.Reload();
+                        if (chaingun.bulletsFired == chaingun.ClipSize)
+                            chaingun.Reload();
                     }
                     break;
                 case Weapons.Crossbow:
@@ -483,7 +483,7 @@ namespace FPS
             Main.Live.ChangeWeapon(Weapon);
         }
 
-        void chaingGun_GunLowered(object sender)
+        void chaingun_GunLowered(object sender)
         {
             if (isDead)
                 return;
@@ -543,12 +543,12 @@ namespace FPS
                     break;
                 case Weapons.Chaingun:
                     Weapon = Weapons.Chaingun;
-                    chaingGun.changeGunOut = false;
-                    chaingGun.isVisible = true;
-                    if (chaingGun.TotalAmmo > 0)
+                    chaingun.changeGunOut = false;
+                    chaingun.isVisible = true;
+                    if (chaingun.TotalAmmo > 0)
                     {
-                        if (chaingGun.bulletsFired == chaingGun.ClipSize)
-                            chaingGun.Reload();
+                        if (chaingun.bulletsFired == chaingun.ClipSize)
+                            chaingun.Reload();
                     }
                     break;
                 case Weapons.Crossbow:
@@ -561,7 +561,7 @@ namespace FPS
         /// An empty chaingun, shotgun or crossbow falls back through ChangeToPreviousWeapon. The
         /// handgun instead reloads forever, since its reserve is pinned at 20 each frame in Update.
         /// </summary>
-        void chaingGun_NoAmmo(object sender)
+        void chaingun_NoAmmo(object sender)
         {
             ChangeToPreviousWeapon();
         }
@@ -586,11 +586,11 @@ namespace FPS
        
          
         /// <summary>
-        /// Applies a hit from the gamer whose id is shotBye. It is ignored while dead or in god
+        /// Applies a hit from the gamer whose id is shotBy. It is ignored while dead or in god
         /// mode. At health 0 or below, the shooter's enemy entry is credited, the death is
         /// broadcast and a kill message is shown.
         /// </summary>
-        public void GotHit(byte shotBye, Weapons bulletType, bool isHeadshot, Entities.Enemy[] enemies)
+        public void GotHit(byte shotBy, Weapons bulletType, bool isHeadshot, Entities.Enemy[] enemies)
         {
             if (isDead)
                 return;
@@ -659,7 +659,7 @@ namespace FPS
             {
                 // shotGamer is looked up by id for its Gamertag in the kill message; it is null
                 // when that gamer has already left the session.
-                NetworkGamer shotGamer = Main.Live.NetworkSession.FindGamerById(shotBye);
+                NetworkGamer shotGamer = Main.Live.NetworkSession.FindGamerById(shotBy);
                 for (int i = 0; i < enemies.Length; i++)
                 {
                     if (shotGamer != null && enemies[i].NetworkGamer == shotGamer)
@@ -668,7 +668,7 @@ namespace FPS
             
                 // The death is broadcast before isDead is set. isDead then blocks any further hits
                 // during the respawn delay.
-                Main.Live.Death((byte)shotBye, bulletType, isHeadshot);
+                Main.Live.Death((byte)shotBy, bulletType, isHeadshot);
 
                 isDead = true;
                 Health = 0;
@@ -707,7 +707,7 @@ namespace FPS
         /// Marks the player dead and starts lowering the held gun. GunLowered handlers return early
         /// while dead, so no other gun is raised. Only the first call has any effect.
         /// </summary>
-        public void Die(byte killedBye)
+        public void Die(byte killedBy)
         {
             if (!isDead)
             {
@@ -722,7 +722,7 @@ namespace FPS
                         shotgun.changeGunOut = !shotgun.changeGunOut;
                         break;
                     case Weapons.Chaingun:
-                        chaingGun.changeGunOut = !chaingGun.changeGunOut;
+                        chaingun.changeGunOut = !chaingun.changeGunOut;
                         break;
                     case Weapons.Crossbow:
                         crossbow.changeGunOut = !crossbow.changeGunOut;
@@ -811,7 +811,7 @@ namespace FPS
                                 NextWeapon = Weapons.HandGun;
 
                             }
-                            chaingGun.changeGunOut = !chaingGun.changeGunOut;
+                            chaingun.changeGunOut = !chaingun.changeGunOut;
                             sfxChangeGun.Play();
                             break;
                         case Weapons.Crossbow:
@@ -838,10 +838,10 @@ namespace FPS
                                 handgun.isReloading = true;
                             break;
                         case Weapons.Chaingun:
-                            if (chaingGun.bulletsFired > 0)
+                            if (chaingun.bulletsFired > 0)
                             {
-                                if (chaingGun.TotalAmmo >0)
-                                    chaingGun.isReloading = true;
+                                if (chaingun.TotalAmmo >0)
+                                    chaingun.isReloading = true;
                             }
                             break;
                     }
@@ -910,7 +910,7 @@ namespace FPS
                     {
                         NextWeapon = Weapons.HandGun;
                     }
-                    chaingGun.changeGunOut = !chaingGun.changeGunOut;
+                    chaingun.changeGunOut = !chaingun.changeGunOut;
                     sfxChangeGun.Play();
                     break;
                 case Weapons.Crossbow:
@@ -943,9 +943,9 @@ namespace FPS
                     Totalbullets = shotgun.TotalAmmo;
                     break;
                 case Weapons.Chaingun:
-                    chaingGun.Shoot(ref darts, Weapon);
-                    RemainingBulletsInClip = chaingGun.ClipSize - chaingGun.bulletsFired;
-                    Totalbullets = chaingGun.TotalAmmo;
+                    chaingun.Shoot(ref darts, Weapon);
+                    RemainingBulletsInClip = chaingun.ClipSize - chaingun.bulletsFired;
+                    Totalbullets = chaingun.TotalAmmo;
                     break;
                 case Weapons.Crossbow:
                     crossbow.Shoot(ref crossbowDart, Weapon);
@@ -1022,10 +1022,10 @@ namespace FPS
                     // Footstep time grows with thumbstick deflection. At a full stick of 1.0, a
                     // step plays every 0.5 s, alternating left and right pan. With no speed boost
                     // active, no steps play.
-                    footPrintElapedTime += (float)gameTime.ElapsedGameTime.TotalSeconds * Main.FPSCamera.thumbstickX;
-                    if (footPrintElapedTime > 0.5f)
+                    footstepElapsedTime += (float)gameTime.ElapsedGameTime.TotalSeconds * Main.FPSCamera.thumbstickX;
+                    if (footstepElapsedTime > 0.5f)
                     {
-                        footPrintElapedTime = 0;
+                        footstepElapsedTime = 0;
                         int index = GameHelper.Random.Next(5);
                         sfxFootsteps[index].Volume = 0.2f;
                         if (isFootLeft)
@@ -1043,7 +1043,7 @@ namespace FPS
                 Head.Update(gameTime, Health, isDead);
                 handgun.Update(gameTime, Main.FPSCamera.WorldMatrix, isDead);
                 shotgun.Update(gameTime, Main.FPSCamera.WorldMatrix, isDead);
-                chaingGun.Update(gameTime, Main.FPSCamera.WorldMatrix, isDead);
+                chaingun.Update(gameTime, Main.FPSCamera.WorldMatrix, isDead);
                 crossbow.Update(gameTime, Main.FPSCamera.WorldMatrix, isDead);
                 switch (Weapon)
                 {
@@ -1058,8 +1058,8 @@ namespace FPS
                         Totalbullets = shotgun.TotalAmmo;
                         break;
                     case Weapons.Chaingun:
-                        RemainingBulletsInClip = chaingGun.ClipSize - chaingGun.bulletsFired;
-                        Totalbullets = chaingGun.TotalAmmo;
+                        RemainingBulletsInClip = chaingun.ClipSize - chaingun.bulletsFired;
+                        Totalbullets = chaingun.TotalAmmo;
                         break;
                     case Weapons.Crossbow:
                         RemainingBulletsInClip = crossbow.ClipSize - crossbow.bulletsFired;
@@ -1113,7 +1113,7 @@ namespace FPS
                         isReloading = shotgun.isReloading;
                         break;
                     case Weapons.Chaingun:
-                        isReloading = chaingGun.isReloading;
+                        isReloading = chaingun.isReloading;
                         break;
                     case Weapons.Crossbow:
                         isReloading = crossbow.isReloading;
@@ -1253,7 +1253,7 @@ namespace FPS
                     shotgun.Draw(gameTime, spriteBatch);
                     break;
                 case Weapons.Chaingun:
-                    chaingGun.Draw(gameTime, spriteBatch);
+                    chaingun.Draw(gameTime, spriteBatch);
                     break;
                 case Weapons.Crossbow:
                     
@@ -1283,7 +1283,7 @@ namespace FPS
         /// <summary>
         /// Seconds of stick-weighted movement since the last footstep. It is reset at 0.5.
         /// </summary>
-        internal float footPrintElapedTime;
+        internal float footstepElapsedTime;
         private bool isFootLeft;
         private bool landed;
     }

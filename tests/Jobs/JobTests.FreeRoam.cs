@@ -127,7 +127,7 @@ namespace FPS.Tests
             game.Until(() => player.RemainingBulletsInClip <= 15, 120);
             game.Run(() => VirtualGamePad.SetTriggers(0, 0));
             int again = 20 - game.Run(() => player.RemainingBulletsInClip);
-            game.Run(() => player.chaingGun.Reload());
+            game.Run(() => player.chaingun.Reload());
             Assert.True(game.Until(() => !player.isReloading && player.RemainingBulletsInClip == 20, 300));
             Assert.Equal(20 - fired - again, game.Run(() => player.Totalbullets));
 

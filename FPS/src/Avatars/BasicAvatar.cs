@@ -413,13 +413,13 @@ namespace FPS.Avatars
         /// </summary>
         private void LoadAvatarDescription(IAsyncResult result)
         {
-            AvatarDescription newAvatarDescrption = AvatarDescription.EndGetFromGamer(result);
+            AvatarDescription newAvatarDescription = AvatarDescription.EndGetFromGamer(result);
 
-            if (avatarDescription != newAvatarDescrption)
+            if (avatarDescription != newAvatarDescription)
             {
 
                 // save the new avatar and create a new renderer
-                avatarDescription = newAvatarDescrption;
+                avatarDescription = newAvatarDescription;
 
                 if (avatarDescription.IsValid)
                 {
@@ -437,7 +437,7 @@ namespace FPS.Avatars
             }
 
             // Stores the fetched bytes, not the random fallback, when the gamer has no avatar.
-            Main.AvatarDescription = newAvatarDescrption.Description;
+            Main.AvatarDescription = newAvatarDescription.Description;
         }
 
         public void LoadRandomAvatar()

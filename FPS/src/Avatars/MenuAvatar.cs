@@ -42,7 +42,7 @@ namespace FPS.Avatars
         /// Never returns null: with no description yet it first builds a random avatar, replacing
         /// the renderer and animation.
         /// </summary>
-        public byte[] AvatarDescitpion 
+        public byte[] Description 
         {
             get 
             {
@@ -218,15 +218,15 @@ namespace FPS.Avatars
         /// </summary>
         private void LoadAvatarDescription(IAsyncResult result)
         {
-            AvatarDescription newAvatarDescrption = AvatarDescription.EndGetFromGamer(result);
+            AvatarDescription newAvatarDescription = AvatarDescription.EndGetFromGamer(result);
 
             // This is a reference comparison, so a newly fetched description always counts as
             // different.
-            if (avatarDescription != newAvatarDescrption)
+            if (avatarDescription != newAvatarDescription)
             {
 
                 // save the new avatar and create a new renderer
-                avatarDescription = newAvatarDescrption;
+                avatarDescription = newAvatarDescription;
 
                 if (avatarDescription.IsValid)
                 {

@@ -18,8 +18,8 @@ namespace FPS.Effects
     {
         FadeTimer lightningFade = new FadeTimer();
         FadeTimer lightningFade2 = new FadeTimer();
-        FadeTimer timeToLightnign = new FadeTimer();
-        FadeTimer timeToLightnign2 = new FadeTimer();
+        FadeTimer timeToLightning = new FadeTimer();
+        FadeTimer timeToLightning2 = new FadeTimer();
 
         FadeTimer timeToWait = new FadeTimer();
 

@@ -328,15 +328,15 @@ namespace FPS.Entities
         /// The emitter is shared by all weapon sounds. The sound plays only while isInRange, but
         /// the shot itself is always replayed so that its darts exist whatever the distance.
         /// </summary>
-        public void RemoteShoot(Weapons weapon, int shooterId, int seed, float aim, Vector3 positon, Vector3 lookAt)
+        public void RemoteShoot(Weapons weapon, int shooterId, int seed, float aim, Vector3 position, Vector3 lookAt)
         {
-            shootPosition.Position = positon;
+            shootPosition.Position = position;
             shootPosition.Forward = lookAt;
 
             switch (weapon)
             {
                 case Weapons.HandGun:
-                    handgun.Shoot(weapon, shooterId, seed, aim, ref darts, positon, lookAt);
+                    handgun.Shoot(weapon, shooterId, seed, aim, ref darts, position, lookAt);
                     
                     if(isInRange)
                     {
@@ -346,7 +346,7 @@ namespace FPS.Entities
 
                     break;
                 case Weapons.Shotgun:
-                    shotgun.Shoot(weapon, shooterId, seed, aim, ref darts, positon, lookAt);
+                    shotgun.Shoot(weapon, shooterId, seed, aim, ref darts, position, lookAt);
 
                     if (isInRange)
                     {
@@ -356,7 +356,7 @@ namespace FPS.Entities
 
                     break;
                 case Weapons.Chaingun:
-                    chaingGun.Shoot(weapon, shooterId, seed, aim, ref darts, positon, lookAt);
+                    chaingun.Shoot(weapon, shooterId, seed, aim, ref darts, position, lookAt);
 
                     if (isInRange)
                     {
@@ -367,7 +367,7 @@ namespace FPS.Entities
 
                 case Weapons.Crossbow:
                     // The crossbow fires into its own single dart, not the shared darts array.
-                    crossbow.Shoot(weapon, shooterId, seed, aim, ref crossbowDart, positon, lookAt);
+                    crossbow.Shoot(weapon, shooterId, seed, aim, ref crossbowDart, position, lookAt);
 
                     if (isInRange)
                     {
@@ -566,10 +566,10 @@ namespace FPS.Entities
             {
                 // Footsteps build up faster the further the stick is pushed. At full stick, one
                 // step plays every 0.25 s; with the stick idle, none play.
-                footPrintElapedTime += (float)gameTime.ElapsedGameTime.TotalSeconds * (LeftThumbstick.Length() * 2);
-                if (footPrintElapedTime > 0.5f)
+                footstepElapsedTime += (float)gameTime.ElapsedGameTime.TotalSeconds * (LeftThumbstick.Length() * 2);
+                if (footstepElapsedTime > 0.5f)
                 {
-                    footPrintElapedTime = 0;
+                    footstepElapsedTime = 0;
                     int index = LGSE.Helpers.GameHelper.Random.Next(5);
                     AudioEmitter a = new AudioEmitter();
                     a.Position = Position;

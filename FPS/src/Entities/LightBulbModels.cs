@@ -21,7 +21,7 @@ namespace FPS.Entities
         public float FlickerAmount;
         
         public OcclusionItem[] lightFlares;
-        public Vector3[] chronaPositions;
+        public Vector3[] coronaPositions;
 
         static readonly BlendState ColorWriteDisable = new BlendState { ColorWriteChannels = ColorWriteChannels.None };
 
@@ -34,13 +34,13 @@ namespace FPS.Entities
         {
             this.glowSprite = content.Load<Texture2D>("Lens/glow");
             base.LoadContent(content);
-            chronaPositions = new Vector3[model.Meshes.Count];
+            coronaPositions = new Vector3[model.Meshes.Count];
             lightFlares = new OcclusionItem[model.Meshes.Count];
             for (int i = 0; i < model.Meshes.Count; i++)
             {
                 // Flare position is the bone translation in model space; Draw places it with the
                 // entity's world matrix.
-                chronaPositions[i] = modelTransforms[model.Meshes[i].ParentBone.Index].Translation;
+                coronaPositions[i] = modelTransforms[model.Meshes[i].ParentBone.Index].Translation;
                 lightFlares[i] = new OcclusionItem();
                 lightFlares[i].LoadContent(content);
             }
@@ -88,7 +88,7 @@ namespace FPS.Entities
                 }
                 // i counts meshes, not mesh parts, matching the one flare per mesh built in
                 // LoadContent.
-                lightFlares[i].Draw(gameTime, Vector3.Transform(chronaPositions[i], worldMatrix), camera);
+                lightFlares[i].Draw(gameTime, Vector3.Transform(coronaPositions[i], worldMatrix), camera);
 
                 // The mesh is drawn only when its flare reports isOccluded.
                 if(lightFlares[i].isOccluded)

@@ -88,8 +88,8 @@ namespace FPS.Live
                             GameInfoReceived(this,new TimeSpan(0,(int)min,(int)sec));
                             break;
                         case NetworkState.pickup:
-                            short pckupId = packetReader.ReadInt16();
-                            ItemPickedup(this, player.Id, pckupId);
+                            short pickupId = packetReader.ReadInt16();
+                            ItemPickedup(this, player.Id, pickupId);
                             break;
                         case NetworkState.sendAvatarDescription:
 
@@ -204,11 +204,11 @@ namespace FPS.Live
         private Vector3 GetMatrixRotation(ref Matrix matrix)
         {
             Vector3 Scale;
-            Quaternion Orentation;
+            Quaternion orientation;
             Vector3 Translation;
 
-            matrix.Decompose(out Scale, out Orentation, out Translation);
-            Vector3 euleur = QuaternionToEuler(Orentation);
+            matrix.Decompose(out Scale, out orientation, out Translation);
+            Vector3 euleur = QuaternionToEuler(orientation);
 
             return euleur;
         }
@@ -236,7 +236,7 @@ namespace FPS.Live
         }
 
         public delegate void FiredStartSearchForSessionEvent(object sender);
-        public event FiredStartSearchForSessionEvent StartSearchingForSessionSessionEvent;
+        public event FiredStartSearchForSessionEvent StartSearchingForSessionEvent;
 
         public delegate void FiredCreateSessionEvent(object sender);
         public event FiredCreateSessionEvent StartCreateSessionEvent;
@@ -264,7 +264,7 @@ namespace FPS.Live
         public LIVE(NetworkSessionType sessionType)
         {
             this.networkSessionType = sessionType;
-            this.StartSearchingForSessionSessionEvent += this.LIVE_StartSearchingForSessionSessionEvent;
+            this.StartSearchingForSessionEvent += this.LIVE_StartSearchingForSessionEvent;
             this.StartCreateSessionEvent += this.LIVE_StartCreateSessionEvent;
             this.CreateSessionEvent += this.LIVE_CreateSessionEvent;
             this.JoinSessionEvent += this.LIVE_JoinSessionEvent;
@@ -272,7 +272,7 @@ namespace FPS.Live
             this.NetworkGamerLeft += this.LIVE_NetworkGamerLeft;
         }
 
-        void LIVE_StartSearchingForSessionSessionEvent(object sender)
+        void LIVE_StartSearchingForSessionEvent(object sender)
         {
         }
 
@@ -391,7 +391,7 @@ namespace FPS.Live
 
         public void SearchForSession()
         {
-            StartSearchingForSessionSessionEvent(this);
+            StartSearchingForSessionEvent(this);
             if (AvailableSessions != null)
             {
                 AvailableSessions.Dispose();
@@ -659,13 +659,13 @@ namespace FPS.Live
             NetworkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Reliable);
         }
 
-        public void Death(byte shotByte,Weapons weaponUsed, bool isHeadshot)
+        public void Death(byte shotBy,Weapons weaponUsed, bool isHeadshot)
         {
             if (NetworkSession == null)
                 return;
 
             packetWriter.Write((byte)NetworkState.death);
-            packetWriter.Write(shotByte);
+            packetWriter.Write(shotBy);
             packetWriter.Write((byte)weaponUsed);
             packetWriter.Write(isHeadshot);
             NetworkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Reliable);
