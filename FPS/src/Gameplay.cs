@@ -29,7 +29,7 @@ namespace FPS
             AddressW = TextureAddressMode.Wrap,
         };
         private Player localPlayer = new Player();
-        private Vector2 movement = new Vector2(1f, 0f);
+        private Vector2 noiseOffset = new Vector2(1f, 0f);
         private HUD hud = new HUD();
         private Enemy[] enemies = new Enemy[3];
         private List<Powerup> Powerups = new List<Powerup>();
@@ -38,7 +38,7 @@ namespace FPS
         private RenderTarget2D postProcess;
         private RenderTarget2D lightDirtScreenPass;
         private Effect postProcessEffect;
-        private int i;
+        private int noiseFrameCount;
         private Texture2D glass;
         private Texture2D noise;
         private Texture2D hairpin;
@@ -144,7 +144,7 @@ namespace FPS
 
             // Must run before the random spawn pick below, because it fills both Powerups and
             // SpawnPoints.
-            SetupSpawnPoints2(content);
+            SetupPowerupsAndSpawnPoints(content);
 
             debugFont = content.Load<SpriteFont>("Fonts/FPSCounter");
 
@@ -161,14 +161,14 @@ namespace FPS
             hud.results.NextRound += new ShowResults.FiredNextRoundStarts(results_NextRound);
 
             
-            // LoadContent needs at least one PlayerSpawnPoint entry in the power-up asset, because
-            // SpawnPoints is filled only by SetupSpawnPoints2, which runs above. Otherwise the
-            // index below is out of range.
-            int pos = GameHelper.Random.Next(SpawnPoints.Count);
+            // LoadContent needs at least one SpawnPoint entry in the power-up asset, because
+            // SpawnPoints is filled only by SetupPowerupsAndSpawnPoints, which runs above.
+            // Otherwise the index below is out of range.
+            int spawnIndex = GameHelper.Random.Next(SpawnPoints.Count);
             
             // Same camera setup as in Spawn: 3 units above the point, looking along the flattened
             // negated rotation, with a 45 degree field of view and the screen aspect ratio.
-            Main.FPSCamera = new FPSCamera(SpawnPoints[pos].Position + new Vector3(0f, 3f, 0f), SpawnPoints[pos].Position + new Vector3(0f, 3f, 0f) + new Vector3(SpawnPoints[pos].Rotation.X, 0f, SpawnPoints[pos].Rotation.Z) * -1f, MathHelper.ToRadians(45f), (float)LGSE.Globals.ScreenSize.Width / (float)LGSE.Globals.ScreenSize.Height, 0.7f, 2.5f, 0.4f, 1.4f, 0f, 19.6f, 0.75f);
+            Main.FPSCamera = new FPSCamera(SpawnPoints[spawnIndex].Position + new Vector3(0f, 3f, 0f), SpawnPoints[spawnIndex].Position + new Vector3(0f, 3f, 0f) + new Vector3(SpawnPoints[spawnIndex].Rotation.X, 0f, SpawnPoints[spawnIndex].Rotation.Z) * -1f, MathHelper.ToRadians(45f), (float)LGSE.Globals.ScreenSize.Width / (float)LGSE.Globals.ScreenSize.Height, 0.7f, 2.5f, 0.4f, 1.4f, 0f, 19.6f, 0.75f);
 
             Main.Live.Powerups = Powerups;
 
@@ -196,7 +196,7 @@ namespace FPS
             }
         }
 
-        private void SetupSpawnPoints2(ContentManager content)
+        private void SetupPowerupsAndSpawnPoints(ContentManager content)
         {
             PowerupEntities = content.Load<global::Powerups.Powerups>("Level/Powerups");
 
@@ -206,7 +206,7 @@ namespace FPS
             foreach (PowerupEntity e in PowerupEntities.PowerupEntities)
             {
                 Powerup p = new Powerup(e.PowerupType, e.Position, e.Rotation);
-                p.PickedUp += new Powerup.FiredPowerup(health_PickedUp);
+                p.PickedUp += new Powerup.FiredPowerup(powerup_PickedUp);
                 p.Id = id;
 
                 p.LoadContent(content);
@@ -452,11 +452,10 @@ namespace FPS
                         }
                         else
                         {
-                            MessageBox mb = new MessageBox("Free Roam",
-                                                           "You can't invite players when in free roam, you need to play online to invite friends",
-                                                           MessageBoxButtons.OK,
-                                                           new Color(78, 146, 224));
-                            Main.MessageBoxManager.AddMessageBox(mb);
+                            Main.MessageBoxManager.AddMessageBox(new MessageBox("Free Roam",
+                                                                                "You can't invite players when in free roam, you need to play online to invite friends",
+                                                                                MessageBoxButtons.OK,
+                                                                                new Color(78, 146, 224)));
                         }
                         break;
                     }
@@ -476,11 +475,10 @@ namespace FPS
                     }
                     else
                     {
-                        MessageBox mb = new MessageBox("Session Full",
-                                                       "This game session is full, wait for someone to leave",
-                                                       MessageBoxButtons.OK,
-                                                       new Color(78, 146, 224));
-                        Main.MessageBoxManager.AddMessageBox(mb);
+                        Main.MessageBoxManager.AddMessageBox(new MessageBox("Session Full",
+                                                                            "This game session is full, wait for someone to leave",
+                                                                            MessageBoxButtons.OK,
+                                                                            new Color(78, 146, 224)));
                     }
                     break;
                 case 3: //xbl invite
@@ -493,11 +491,10 @@ namespace FPS
                         }
                         else
                         {
-                            MessageBox mb = new MessageBox("Free Roam",
-                                                           "You can't invite players when in free roam, you need to play online to invite friends",
-                                                           MessageBoxButtons.OK,
-                                                           new Color(78, 146, 224));
-                            Main.MessageBoxManager.AddMessageBox(mb);
+                            Main.MessageBoxManager.AddMessageBox(new MessageBox("Free Roam",
+                                                                                "You can't invite players when in free roam, you need to play online to invite friends",
+                                                                                MessageBoxButtons.OK,
+                                                                                new Color(78, 146, 224)));
                         }
                         break;
                     }
@@ -548,7 +545,7 @@ namespace FPS
             LGSE.Globals.InputState.Update();
         }
 
-        private void health_PickedUp(object sender, global::Powerups.powerupType type)
+        private void powerup_PickedUp(object sender, global::Powerups.powerupType type)
         {
             switch (type)
             {
@@ -619,8 +616,7 @@ namespace FPS
         {
             // With no controlling player nothing updates. Later code reads ControllingPlayer.Value
             // without checking.
-            System.Nullable<PlayerIndex> matchingPlayer = GameHelper.ControllingPlayer;
-            if (!matchingPlayer.HasValue)
+            if (!GameHelper.ControllingPlayer.HasValue)
             {
                 return;
             }
@@ -715,10 +711,10 @@ namespace FPS
                     {
                         // Every remote gamer's Tag must hold a LivePlayer whose Id is a valid
                         // enemy slot. Otherwise this throws.
-                        LivePlayer q = gamer.Tag as LivePlayer;
-                        enemies[q.Id].LeftThumbstick = q.ThumbstickLeft;
-                        enemies[q.Id].Rotation = q.LookAt;
-                        enemies[q.Id].LookAngleX = q.Rotation;
+                        LivePlayer livePlayer = gamer.Tag as LivePlayer;
+                        enemies[livePlayer.Id].LeftThumbstick = livePlayer.ThumbstickLeft;
+                        enemies[livePlayer.Id].Rotation = livePlayer.LookAt;
+                        enemies[livePlayer.Id].LookAngleX = livePlayer.Rotation;
                     }
                 }
 
@@ -770,20 +766,20 @@ namespace FPS
             // Picks a random spawn point. Each visible enemy within 20 units of it forces one new
             // random pick, but the new pick is not checked again. So a spawn near an opponent
             // stays possible, and the result depends on the order of the enemy array.
-            int position = GameHelper.Random.Next(SpawnPoints.Count);
+            int spawnIndex = GameHelper.Random.Next(SpawnPoints.Count);
            
             foreach (Enemy e in enemies)
             {
-                if (e.isVisible && (Vector3.Distance(SpawnPoints[position].Position, e.Position) < 20f))
+                if (e.isVisible && (Vector3.Distance(SpawnPoints[spawnIndex].Position, e.Position) < 20f))
                 {
-                    position = GameHelper.Random.Next(SpawnPoints.Count);
+                    spawnIndex = GameHelper.Random.Next(SpawnPoints.Count);
                 }
             }
             
             // The camera starts 3 units above the spawn point. It looks along the negated X/Z of
             // the spawn rotation, with Y flattened to 0 so the view starts level. The trailing
             // numbers must stay the same as the ones used in LoadContent.
-            Main.FPSCamera = new FPSCamera(SpawnPoints[position].Position + new Vector3(0f, 3f, 0f), SpawnPoints[position].Position + new Vector3(0f, 3f, 0f) + new Vector3(SpawnPoints[position].Rotation.X, 0f, SpawnPoints[position].Rotation.Z) * -1f, MathHelper.ToRadians(45f), (float)Globals.ScreenSize.Width / (float)Globals.ScreenSize.Height, 0.7f, 2.5f, 0.4f, 1.4f, 0f, 19.6f, 0.75f);
+            Main.FPSCamera = new FPSCamera(SpawnPoints[spawnIndex].Position + new Vector3(0f, 3f, 0f), SpawnPoints[spawnIndex].Position + new Vector3(0f, 3f, 0f) + new Vector3(SpawnPoints[spawnIndex].Rotation.X, 0f, SpawnPoints[spawnIndex].Rotation.Z) * -1f, MathHelper.ToRadians(45f), (float)Globals.ScreenSize.Width / (float)Globals.ScreenSize.Height, 0.7f, 2.5f, 0.4f, 1.4f, 0f, 19.6f, 0.75f);
         }
 
         #region Post effects
@@ -793,13 +789,13 @@ namespace FPS
         /// </summary>
         private bool isLevelCollisions(CollisionScene collision)
         {
-            float deltaMatrix;
+            float distance;
             Vector3 point;
             Vector3 normal;
-            Vector3 target = Main.FPSCamera.WorldMatrix.Translation + new Vector3(0f, -2f, 0f);
+            Vector3 rayEnd = Main.FPSCamera.WorldMatrix.Translation + new Vector3(0f, -2f, 0f);
 
-            Vector3 dir = Main.FPSCamera.WorldMatrix.Translation;
-            if (collision.PointIntersect(dir, target, out deltaMatrix,
+            Vector3 rayStart = Main.FPSCamera.WorldMatrix.Translation;
+            if (collision.PointIntersect(rayStart, rayEnd, out distance,
                     out point, out normal))
             {
                 // Gotcha!! Add it to the list ;)
@@ -867,13 +863,13 @@ namespace FPS
 
         private void UpdateNoiseVariables()
         {
-            i++;
+            noiseFrameCount++;
             
             // The noise offset is re-rolled only every fifth call, between 20 and 22 on each axis.
-            if (i == 5)
+            if (noiseFrameCount == 5)
             {
-                movement = new Vector2(GameHelper.RandomNumberBetween(20f, 22f), GameHelper.RandomNumberBetween(20f, 22f));
-                i = 0;
+                noiseOffset = new Vector2(GameHelper.RandomNumberBetween(20f, 22f), GameHelper.RandomNumberBetween(20f, 22f));
+                noiseFrameCount = 0;
             }
         }
         #endregion

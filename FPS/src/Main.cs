@@ -200,7 +200,7 @@ namespace FPS
                         // settings are chosen, so the join uses this profile's storage.
                         if (isNetworkInvite && loadAfterStorage)
                         {
-                            HideAll();
+                            DisableAllMenus();
                             JoinInvitedSession();
                         }
                     }
@@ -320,18 +320,17 @@ namespace FPS
         }
 
         /// <summary>
-        /// Called when a fade reaches the screen it was aimed at. The parameter hides the gameState
-        /// field, so each check here tests the fade target.
+        /// Called when a fade reaches the screen it was aimed at; each check here tests that target.
         /// </summary>
-        void Fade_HasFaded(GameState gameState)
+        void Fade_HasFaded(GameState targetState)
         {
-            if (gameState == Main.GameState.start)
+            if (targetState == Main.GameState.start)
             {
                 // A fade to the start screen (B on the main menu) goes through the full sign-out
                 // reset.
                 SignedOutFired();
             }
-            if (gameState == GameState.mainMenu)
+            if (targetState == GameState.mainMenu)
             {
                 musicEngine.PlaySong("MenuMusic", 1f);
                 menuMainMenu.isVisible = true;
@@ -339,7 +338,7 @@ namespace FPS
                 // Arriving at the main menu always leaves any network session.
                 Live.LeaveSession();
             }
-            if (gameState == GameState.menuOnline)
+            if (targetState == GameState.menuOnline)
             {
                 // Last step of the invite chain: InviteAccepted, then storage, then
                 // JoinInvitedSession, then a fade to menuOnline, then the join here.
@@ -400,7 +399,7 @@ namespace FPS
             {
                 // Menus are disabled only when a menu screen was showing. In gameplay they are
                 // already off.
-                HideAll();
+                DisableAllMenus();
             }
 
             // While the loading thread still loads the gameplay content, the loading screen stays;
@@ -434,8 +433,7 @@ namespace FPS
             // Trial players get a message box instead of the join fade.
             if (Guide.IsTrialMode)
             {
-                LGSE.MessageBoxes.MessageBox message = new LGSE.MessageBoxes.MessageBox("Trial Mode", "This is only available in the full version", LGSE.MessageBoxes.MessageBoxButtons.OK);
-                MessageBoxManager.AddMessageBox(message);
+                MessageBoxManager.AddMessageBox(new LGSE.MessageBoxes.MessageBox("Trial Mode", "This is only available in the full version", LGSE.MessageBoxes.MessageBoxButtons.OK));
                 isNetworkInvite = false;
                 return;
             }
@@ -544,7 +542,7 @@ namespace FPS
         {
             // Checked every frame so the menu is rebuilt as soon as trial mode ends, even
             // mid-session.
-            HasPurchased();
+            CheckForPurchase();
             Live.Update(this, gameTime);
             musicEngine.Update(gameTime);
             Globals.InputState.Update();
@@ -719,7 +717,7 @@ namespace FPS
             }
         }
 
-        private static void M2AF()
+        private static void TellYourFriends()
         {
             try
             {
@@ -739,14 +737,12 @@ namespace FPS
                     }
                     else
                     {
-                        LGSE.MessageBoxes.MessageBox unavailable = new LGSE.MessageBoxes.MessageBox("Unavailable", "Not available to Guest profiles", MessageBoxButtons.OK);
-                        MessageBoxManager.AddMessageBox(unavailable);
+                        MessageBoxManager.AddMessageBox(new LGSE.MessageBoxes.MessageBox("Unavailable", "Not available to Guest profiles", MessageBoxButtons.OK));
                     }
                 }
                 else
                 {
-                    LGSE.MessageBoxes.MessageBox noAcc = new LGSE.MessageBoxes.MessageBox("Oops!", "This is only available to Xbox Live Profiles :(", MessageBoxButtons.OK);
-                    MessageBoxManager.AddMessageBox(noAcc);
+                    MessageBoxManager.AddMessageBox(new LGSE.MessageBoxes.MessageBox("Oops!", "This is only available to Xbox Live Profiles :(", MessageBoxButtons.OK));
                 }
             }
             catch
@@ -758,7 +754,7 @@ namespace FPS
         /// Runs once per process. The first time trial mode is off, the main menu drops "Purchase",
         /// so Unlockables moves from index 6 to 5 and Exit from 7 to 6.
         /// </summary>
-        private void HasPurchased()
+        private void CheckForPurchase()
         {
             if (!hasPurchased)
             {
@@ -835,7 +831,7 @@ namespace FPS
         /// <summary>
         /// Only disables input on the menus. Visibility is left unchanged.
         /// </summary>
-        private void HideAll()
+        private void DisableAllMenus()
         {
             menuMainMenu.isEnabled = false;
             menuPlayOnline.isEnabled = false;
@@ -848,9 +844,9 @@ namespace FPS
             // The searching box is removed before the error box is queued, so only one is
             // displayed.
             searching.Delete = true;
-            LGSE.MessageBoxes.MessageBox message2 = new LGSE.MessageBoxes.MessageBox("Searching for Session Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
-            message2.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(searchError_ButtonPressed);
-            MessageBoxManager.AddMessageBox(message2);
+            LGSE.MessageBoxes.MessageBox errorBox = new LGSE.MessageBoxes.MessageBox("Searching for Session Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
+            errorBox.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(searchError_ButtonPressed);
+            MessageBoxManager.AddMessageBox(errorBox);
         }
 
         void searchError_ButtonPressed(object sender, Microsoft.Xna.Framework.Input.Buttons button)
@@ -870,9 +866,9 @@ namespace FPS
             Fade.FadeToBlack = false;
             if (!Success)
             {
-                LGSE.MessageBoxes.MessageBox message2 = new LGSE.MessageBoxes.MessageBox("Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
-                message2.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(temp_ButtonPressed);
-                MessageBoxManager.AddMessageBox(message2);
+                LGSE.MessageBoxes.MessageBox errorBox = new LGSE.MessageBoxes.MessageBox("Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
+                errorBox.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(sessionError_ButtonPressed);
+                MessageBoxManager.AddMessageBox(errorBox);
             }
             else
             {
@@ -892,9 +888,9 @@ namespace FPS
             creatingMessage.Delete = true;
             if (!Success)
             {
-                LGSE.MessageBoxes.MessageBox message2 = new LGSE.MessageBoxes.MessageBox("Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
-                message2.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(temp_ButtonPressed);
-                MessageBoxManager.AddMessageBox(message2);
+                LGSE.MessageBoxes.MessageBox errorBox = new LGSE.MessageBoxes.MessageBox("Error", message, MessageBoxButtons.OK, new Color(78, 146, 224));
+                errorBox.ButtonPressed += new LGSE.MessageBoxes.MessageBox.buttonPressed(sessionError_ButtonPressed);
+                MessageBoxManager.AddMessageBox(errorBox);
             }
             else
             {
@@ -909,7 +905,7 @@ namespace FPS
         /// <summary>
         /// Shared by the join and create error boxes: it clears the stale list and searches again.
         /// </summary>
-        void temp_ButtonPressed(object sender, Microsoft.Xna.Framework.Input.Buttons button)
+        void sessionError_ButtonPressed(object sender, Microsoft.Xna.Framework.Input.Buttons button)
         {
             availableList.Buttons.Clear();
             Live.SearchForSession();
@@ -1067,7 +1063,7 @@ namespace FPS
                     Gamer.SignedInGamers[(PlayerIndex)GameHelper.ControllingPlayer].Presence.PresenceMode = GamerPresenceMode.FreePlay;
                     break;
                 case 2:  //Tell your friends
-                    M2AF();
+                    TellYourFriends();
                     break;
                 case 3:  //Options
                     menuMainMenu.isEnabled = false;

@@ -85,7 +85,7 @@ namespace FPS.Live
                                 }
                             }
                           
-                            GameInfoReceived(this,new TimeSpan(0,(int)min,(int)sec));
+                            GameInfoReceived(this,new TimeSpan(0,min,sec));
                             break;
                         case NetworkState.pickup:
                             short pickupId = packetReader.ReadInt16();
@@ -93,8 +93,7 @@ namespace FPS.Live
                             break;
                         case NetworkState.sendAvatarDescription:
 
-                            byte[] dde = packetReader.ReadBytes(1021);
-                            Enemies[player.Id].LoadAvatar(dde);
+                            Enemies[player.Id].LoadAvatar(packetReader.ReadBytes(1021));
                             Enemies[player.Id].Weapon = (Weapons)packetReader.ReadByte();
                             Enemies[player.Id].isDead = packetReader.ReadBoolean();
                             Enemies[player.Id].hasGodMode = packetReader.ReadBoolean();
@@ -140,7 +139,7 @@ namespace FPS.Live
                         case NetworkState.shoot:
                             Weapons type;
                             type = (Weapons)packetReader.ReadByte();
-                            byte b = packetReader.ReadByte();
+                            byte seed = packetReader.ReadByte();
 
                             player.ThumbstickLeft = packetReader.ReadVector2();
 
@@ -150,7 +149,7 @@ namespace FPS.Live
 
                             Vector3 position = packetReader.ReadVector3();
                             player.LookAt = packetReader.ReadVector3();
-                            Enemies[player.Id].RemoteShoot(type, player.Id, (int)b, aim, new Vector3(position.X, position.Y, position.Z), player.LookAt);
+                            Enemies[player.Id].RemoteShoot(type, player.Id, seed, aim, position, player.LookAt);
 
                             break;
                         case NetworkState.godModeOver:
@@ -208,9 +207,7 @@ namespace FPS.Live
             Vector3 Translation;
 
             matrix.Decompose(out Scale, out orientation, out Translation);
-            Vector3 euleur = QuaternionToEuler(orientation);
-
-            return euleur;
+            return QuaternionToEuler(orientation);
         }
 
         public Vector3 QuaternionToEuler(Quaternion q)
@@ -365,12 +362,12 @@ namespace FPS.Live
 
             IEnumerable<SignedInGamer> gamers = this.ChooseGamers(LGSE.Helpers.GameHelper.ControllingPlayer.Value);
 
-            IAsyncResult het = NetworkSession.BeginCreate(networkSessionType, gamers, maxGamers, privateGamerSlots,
+            IAsyncResult asyncResult = NetworkSession.BeginCreate(networkSessionType, gamers, maxGamers, privateGamerSlots,
                                                           sessionProperties, null, null);
 
-            LGSE.Live.ThreadSession gjhgj = new LGSE.Live.ThreadSession(het);
-            gjhgj.OperationCompleted += this.CreateSessionOperationCompleted;
-            threads.Add(gjhgj);
+            LGSE.Live.ThreadSession operation = new LGSE.Live.ThreadSession(asyncResult);
+            operation.OperationCompleted += this.CreateSessionOperationCompleted;
+            threads.Add(operation);
 
         }
 
@@ -406,10 +403,10 @@ namespace FPS.Live
 
             IEnumerable<SignedInGamer> gamers = ChooseGamers(LGSE.Helpers.GameHelper.ControllingPlayer.Value);
             NetworkSessionProperties sessionProperties = new NetworkSessionProperties();
-            IAsyncResult het = NetworkSession.BeginFind(networkSessionType, gamers, sessionProperties, null, null);
-            LGSE.Live.ThreadSession gjhgj = new LGSE.Live.ThreadSession(het);
-            gjhgj.OperationCompleted += this.SearchCompleted;
-            threads.Add(gjhgj);
+            IAsyncResult asyncResult = NetworkSession.BeginFind(networkSessionType, gamers, sessionProperties, null, null);
+            LGSE.Live.ThreadSession operation = new LGSE.Live.ThreadSession(asyncResult);
+            operation.OperationCompleted += this.SearchCompleted;
+            threads.Add(operation);
         }
 
         private void SearchCompleted(object sender, LGSE.Live.OperationCompletedEventArgs e)
@@ -431,10 +428,10 @@ namespace FPS.Live
 
         public void JoinSession(AvailableNetworkSession session)
         {
-            IAsyncResult het = NetworkSession.BeginJoin(session, null, null);
-            LGSE.Live.ThreadSession gjhgj = new LGSE.Live.ThreadSession(het);
-            gjhgj.OperationCompleted += this.JoinSession_OperationCompleted;
-            threads.Add(gjhgj);
+            IAsyncResult asyncResult = NetworkSession.BeginJoin(session, null, null);
+            LGSE.Live.ThreadSession operation = new LGSE.Live.ThreadSession(asyncResult);
+            operation.OperationCompleted += this.JoinSession_OperationCompleted;
+            threads.Add(operation);
         }
 
         private void JoinSession_OperationCompleted(object sender, LGSE.Live.OperationCompletedEventArgs e)
@@ -466,10 +463,10 @@ namespace FPS.Live
             try
             {
                 IEnumerable<SignedInGamer> gamers = ChooseGamers(e.Gamer.PlayerIndex);
-                IAsyncResult het = NetworkSession.BeginJoinInvited(gamers, null, null);
-                LGSE.Live.ThreadSession gjhgj = new LGSE.Live.ThreadSession(het);
-                gjhgj.OperationCompleted += this.JoinSessionInvite_OperationCompleted;
-                threads.Add(gjhgj);
+                IAsyncResult asyncResult = NetworkSession.BeginJoinInvited(gamers, null, null);
+                LGSE.Live.ThreadSession operation = new LGSE.Live.ThreadSession(asyncResult);
+                operation.OperationCompleted += this.JoinSessionInvite_OperationCompleted;
+                threads.Add(operation);
             }
             catch (Exception e2)
             {
