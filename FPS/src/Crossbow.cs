@@ -74,8 +74,8 @@ namespace FPS
             gunAnim2.Material = new EnvironmentMapping(content.Load<TextureCube>("Level/SunSetSky"));
 
             scope = content.Load<Texture2D>("Weapons/ScopeLense");
-            SoundEffect wtf = content.Load<SoundEffect>("SFX/CrossbowShoot");
-            sfxShoot = wtf.CreateInstance();
+            SoundEffect shoot = content.Load<SoundEffect>("SFX/CrossbowShoot");
+            sfxShoot = shoot.CreateInstance();
         }
 
         public void Shoot(Weapons weaponType, int shooterId, int seed, float aim, ref CrossbowDart dart, Vector3 position, Vector3 direction)

@@ -305,14 +305,14 @@ namespace FPS
 
                 // Muzzle point relative to the camera, drifting toward centre as the left trigger
                 // zooms; the Y term is always -0.2.
-                Vector3 ppPos = new Vector3(MathHelper.SmoothStep(0.22f, 0.01f, InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left),
+                Vector3 gunTip = new Vector3(MathHelper.SmoothStep(0.22f, 0.01f, InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left),
                                             MathHelper.SmoothStep(-0.2f, -0.2f, InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left), 0);
 
                 Vector3 rotation = GameOptions.GetMatrixRotation(ref Main.FPSCamera.WorldMatrix);
                 Main.Live.PlayerShoots(weaponType, (byte)seed, InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left,
                         InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].ThumbSticks.Left,
                         rotation.Y,
-                        (Matrix.CreateTranslation(ppPos) * Main.FPSCamera.WorldMatrix).Translation,
+                        (Matrix.CreateTranslation(gunTip) * Main.FPSCamera.WorldMatrix).Translation,
                         Main.FPSCamera.WorldMatrix.Forward);
                 Main.hasSentPositionData = true;
 
@@ -331,7 +331,7 @@ namespace FPS
                         continue;
 
                     darts[i].Shoot(weaponType, GameHelper.RandomNumberBetween(MinBulletSpeed, MaxBulletSpeed), bulletFireSpread, 
-                                    (Matrix.CreateTranslation(ppPos) * Main.FPSCamera.WorldMatrix).Translation,
+                                    (Matrix.CreateTranslation(gunTip) * Main.FPSCamera.WorldMatrix).Translation,
                                     Main.FPSCamera.WorldMatrix.Forward);
                     bulletsFired++;
                     hasFired = true;

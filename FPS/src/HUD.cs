@@ -33,7 +33,7 @@ namespace FPS
         SoundEffectInstance sfxCountdown, sfxEnded;
         bool playOnce;
 
-        int iCount;
+        int beepCount;
 
         public void LoadContent(ContentManager content)
         {
@@ -63,7 +63,7 @@ namespace FPS
         /// </summary>
         public void ResetRound()
         {
-            iCount = 0;
+            beepCount = 0;
             remainingTime = new TimeSpan(0, 10, 0);
             playOnce = false;
         }
@@ -103,11 +103,11 @@ namespace FPS
                     // from 0.
                     if (countdown.TransitionPosition == 1f)
                     {        
-                        iCount += 1;
+                        beepCount += 1;
                         sfxCountdown.Volume = 0.15f;
                         // Each beep is higher: the first is -0.2 + 0.1 = -0.1, and the twelfth is
                         // 1.0, the top of the pitch range.
-                        sfxCountdown.Pitch = -0.2f + (float)iCount / 10f;
+                        sfxCountdown.Pitch = -0.2f + beepCount / 10f;
                         sfxCountdown.Play();
                         countdown.TransitionPosition = 0;
                     }
@@ -140,7 +140,7 @@ namespace FPS
             }
 
             // bullet count
-            spriteBatch.Draw(background, new Rectangle(880, 578, (int)((float)background.Width * 2f), (int)((float)background.Height * 1.3f)), Color.White * 0.7f);
+            spriteBatch.Draw(background, new Rectangle(880, 578, (int)(background.Width * 2f), (int)(background.Height * 1.3f)), Color.White * 0.7f);
             // Right-aligned to x = 1038 by subtracting the scaled width, so the count grows
             // leftward toward the "/".
             spriteBatch.DrawString(font, strBullets, new Vector2(1038 - (font.MeasureString(strBullets).X * 0.8f), 580), Color.White, 0, Vector2.Zero, 0.8f, SpriteEffects.None, 0);

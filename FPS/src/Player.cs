@@ -668,7 +668,7 @@ namespace FPS
             
                 // The death is broadcast before isDead is set. isDead then blocks any further hits
                 // during the respawn delay.
-                Main.Live.Death((byte)shotBy, bulletType, isHeadshot);
+                Main.Live.Death(shotBy, bulletType, isHeadshot);
 
                 isDead = true;
                 Health = 0;
@@ -1131,10 +1131,10 @@ namespace FPS
 
             }
             // The same out variables are reused for the crossbow dart and for every pooled dart.
-            bool collisionWithCrossbow = false;
+            bool dartHit = false;
             Vector3 collisionPosition;
-            crossbowDart.Update(gameTime, collisionScene, enemies, out collisionWithCrossbow, out collisionPosition);
-            if (collisionWithCrossbow)
+            crossbowDart.Update(gameTime, collisionScene, enemies, out dartHit, out collisionPosition);
+            if (dartHit)
             {
                 bulletPosition.Position = collisionPosition;
                 // Three pop voices are tried in order. If all are busy the impact is silent rather
@@ -1170,8 +1170,8 @@ namespace FPS
             }
             for (int i = 0; i < darts.Length; i++)
             {
-                darts[i].Update(gameTime, collisionScene, enemies, out collisionWithCrossbow, out collisionPosition);
-                if (collisionWithCrossbow)
+                darts[i].Update(gameTime, collisionScene, enemies, out dartHit, out collisionPosition);
+                if (dartHit)
                 {
                     bulletPosition.Position = collisionPosition;
                     if (sfxPop[0].State != SoundState.Playing)
