@@ -63,7 +63,7 @@ namespace FPS
 
         bool lastCrouchState;
 
-        private float lastValue = 0;
+        private float lastBobRoll = 0;
 
         private float rotateOffset;
 
@@ -223,20 +223,19 @@ namespace FPS
 			// transition.
 			headHeight = MathHelper.Lerp(0.65f, 0.40f, crouchTimer.TransitionPosition);
 
-            TimeSpan elapsedTimeSpan = gameTime.ElapsedGameTime;
-            float elapsedSeconds = (float)elapsedTimeSpan.TotalSeconds;
+            float elapsedSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            float noSprint = 0f;
+            float sprintBonus = 0f;
             if (isActive && !isDead)
             {
-                // Sprint needs forward stick plus a stick click; noSprint is 1 while sprinting
+                // Sprint needs forward stick plus a stick click; sprintBonus is 1 while sprinting
                 // without a speed boost, so the boost and sprint bonus do not stack.
                 if ((gamepadState.ThumbSticks.Left.Y > 0f) && (gamepadState.IsButtonDown(Buttons.LeftStick)))
                 {
                     isSprinting = true;
                     if (!isSpeedBoostOn)
                     {
-                        noSprint = 1f;
+                        sprintBonus = 1f;
                     }
                 }
                 else
@@ -248,7 +247,7 @@ namespace FPS
             // amount of camera sensitivity
             float amountCameraSensitivity = (3.4f - gamepadState.Triggers.Left * 2.4f) * elapsedSeconds;
 			// the speed of our camera
-			float amountCameraSpeed = (8.0f - gamepadState.Triggers.Left + 3.0f * noSprint) * elapsedSeconds;
+			float amountCameraSpeed = (8.0f - gamepadState.Triggers.Left + 3.0f * sprintBonus) * elapsedSeconds;
 
             // Speed boost doubles the whole per-frame speed, trigger and sprint terms included.
             if (isSpeedBoostOn) { amountCameraSpeed += amountCameraSpeed; }
@@ -409,7 +408,7 @@ namespace FPS
                 if (!enemies[i].isDead)
                 if (enemies[i].Position != p)
                 {
-                    BoundingBox e = new BoundingBox(enemies[i].Position - new Vector3(0.5f, 0, 0.5f),
+                    BoundingBox enemyBox = new BoundingBox(enemies[i].Position - new Vector3(0.5f, 0, 0.5f),
                                                     enemies[i].Position + new Vector3(0.5f, 1.6f, 0.5f));
 
                     Vector3 moveDirection = new Vector3();
@@ -417,7 +416,7 @@ namespace FPS
                     // unless Intersects reports a hit.
                     moveDirection = newPos - p; moveDirection.Normalize();
                     Ray movementRay = new Ray(p + moveDirection * 0.5f, moveDirection);
-                    float? distance = movementRay.Intersects(e);
+                    float? distance = movementRay.Intersects(enemyBox);
 
                     if (distance != null && distance > 0.0f)
                     {
@@ -500,23 +499,23 @@ namespace FPS
             if (upDownRot > 1.0f) upDownRot = 1.0f;
             else if (upDownRot < -1.0f) upDownRot = -1.0f;
 
-            float yRot = gamepadState.ThumbSticks.Left.Y;
+            float thumbstickY = gamepadState.ThumbSticks.Left.Y;
             thumbstickX = gamepadState.ThumbSticks.Left.X;
-            if (isDead) { thumbstickX = 0f; yRot = 0f; }
-            if (Gameplay.menu.isPaused) { thumbstickX = 0f; yRot = 0f; }
-            Speed = yRot;
+            if (isDead) { thumbstickX = 0f; thumbstickY = 0f; }
+            if (Gameplay.menu.isPaused) { thumbstickX = 0f; thumbstickY = 0f; }
+            Speed = thumbstickY;
             if (thumbstickX < 0f) { thumbstickX *= -1; }
-            if (yRot < 0f) { yRot *= -1; }
+            if (thumbstickY < 0f) { thumbstickY *= -1; }
             // Bob rate follows total stick deflection, slowed by the trigger and raised while
             // sprinting; 0.7 s is one bob cycle at full rate.
-            thumbstickX += yRot;
-            thumbstickX *= (1 - gamepadState.Triggers.Left + noSprint);
+            thumbstickX += thumbstickY;
+            thumbstickX *= (1 - gamepadState.Triggers.Left + sprintBonus);
 
             animSpeed = new TimeSpan((long)(gameTime.ElapsedGameTime.Ticks * thumbstickX));
             bob.PulseTransition(animSpeed, TimeSpan.FromSeconds(0.7));
-            float camrYRot = MathHelper.SmoothStep(0.4f, -0.4f, bob.TransitionPosition);
+            float bobRollDegrees = MathHelper.SmoothStep(0.4f, -0.4f, bob.TransitionPosition);
 
-            float a = MathHelper.ToRadians(camrYRot);
+            float bobRoll = MathHelper.ToRadians(bobRollDegrees);
 
             Matrix upDown, leftRight, weaponSwayY;
             if (isInverted)
@@ -530,9 +529,9 @@ namespace FPS
             leftRight = Matrix.CreateFromAxisAngle(columnUp, -amountCameraSensitivity * rotate.Y);
             // Roll is applied as the difference from last frame's angle because transform keeps
             // accumulating; applying the full angle each frame would spin without bound.
-            weaponSwayY = Matrix.CreateFromAxisAngle(transform.Forward, lastValue - a);
+            weaponSwayY = Matrix.CreateFromAxisAngle(transform.Forward, lastBobRoll - bobRoll);
 
-            lastValue = a;
+            lastBobRoll = bobRoll;
 
             transform.Translation = Vector3.Zero;
             transform = transform * leftRight * weaponSwayY;

@@ -19,7 +19,7 @@ namespace FPS
         /// <summary>
         /// SkyboxMaterial sends this, not Lighting, to its effect's Lighting parameter.
         /// </summary>
-        internal static Vector3 Lighting2 = new Vector3(1f, 1f, 1f); 
+        internal static Vector3 SkyLighting = new Vector3(1f, 1f, 1f); 
         internal static int CurrentNumberKills = 0;
     }
 }

@@ -42,7 +42,7 @@ namespace FPS.Avatars
         // is client talking..
         public bool isTalking;
         // Random value for lipsync
-        float mouthRandom;
+        float mouthTimer;
 
         public bool isEnabled = true;
 
@@ -71,16 +71,16 @@ namespace FPS.Avatars
             neckBone = FindInfluencedBones(AvatarBone.Neck, avatarRenderer.ParentBones);
 
 
-            // 71 matches the avatar skeleton's bone count; the copy loop in Update indexes by this
+            // One matrix per bone of the avatar skeleton; the copy loop in Update indexes by this
             // count.
-            finalBoneTransforms = new List<Matrix>(71);
-            for (int i = 0; i < 71; i++)
+            finalBoneTransforms = new List<Matrix>(AvatarRenderer.BoneCount);
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
             {
                 finalBoneTransforms.Add(Matrix.Identity);
             }
 
-            bonesWorldSpace = new List<Matrix>(71);
-            for (int i = 0; i < 71; i++)
+            bonesWorldSpace = new List<Matrix>(AvatarRenderer.BoneCount);
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
             {
                 bonesWorldSpace.Add(Matrix.Identity);
             }
@@ -181,7 +181,7 @@ namespace FPS.Avatars
         /// <summary>
         /// Disposes the old renderer so a reload does not keep two alive.
         /// </summary>
-        public void LoadAvatar(byte[] AvatarDescription)
+        public void LoadAvatar(byte[] description)
         {
             if (avatarRenderer != null)
             {
@@ -189,7 +189,7 @@ namespace FPS.Avatars
                 avatarRenderer = null;
             }
 
-            avatarDescription = new AvatarDescription(AvatarDescription);
+            avatarDescription = new AvatarDescription(description);
             // initialize avatar renderer for this avatar
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
         }
@@ -198,14 +198,14 @@ namespace FPS.Avatars
         // Jumps the mouth structure between different expressions
         public void UpdateMouth(GameTime gameTime, int Health, bool isDead)
         {
-            // increment the random value by the time elapsed
-            mouthRandom += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            // increment the mouth timer by the time elapsed
+            mouthTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // check..
-            if (mouthRandom > 0.15f)
+            if (mouthTimer > 0.15f)
             {
                 // random
-                mouthRandom = 0;
+                mouthTimer = 0;
 
                 // eyes (blink)
                 int blink = GameHelper.Random.Next(40);
@@ -465,8 +465,8 @@ namespace FPS.Avatars
             // add the initial bone
             influencedBones.Add((int)avatarBone);
 
-            int ParentList = influencedBones[0] + 1;
-            for (int boneIndex = ParentList; boneIndex < parentBones.Count; ++boneIndex)
+            int firstCandidateBone = influencedBones[0] + 1;
+            for (int boneIndex = firstCandidateBone; boneIndex < parentBones.Count; ++boneIndex)
             {
                 if (influencedBones.Contains(parentBones[boneIndex]))
                 {

@@ -31,7 +31,7 @@ namespace FPS.Avatars
         // is client talking..
         public bool isTalking;
         // Random value for lipsync
-        float mouthRandom;
+        float mouthTimer;
 
         public bool isEnabled = true;
         public bool CustomEyes = true;
@@ -148,7 +148,7 @@ namespace FPS.Avatars
         /// Disposes the old renderer before building the new one so only one renderer is alive at a
         /// time.
         /// </summary>
-        public void LoadAvatar(byte[] AvatarDescription)
+        public void LoadAvatar(byte[] description)
         {
             if (avatarRenderer != null)
             {
@@ -156,7 +156,7 @@ namespace FPS.Avatars
                 avatarRenderer = null;
             }
 
-            avatarDescription = new AvatarDescription(AvatarDescription);
+            avatarDescription = new AvatarDescription(description);
             // initialize avatar renderer for this avatar
             avatarRenderer = new AvatarRenderer(avatarDescription, true);
 
@@ -247,14 +247,14 @@ namespace FPS.Avatars
         // Jumps the mouth structure between different expressions
         public void UpdateMouth(GameTime gameTime)
         {
-            // increment the random value by the time elapsed
-            mouthRandom += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            // increment the mouth timer by the time elapsed
+            mouthTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // check..
-            if (mouthRandom > 0.15f)
+            if (mouthTimer > 0.15f)
             {
                 // random
-                mouthRandom = 0;
+                mouthTimer = 0;
 
                 // With CustomEyes off, the eyes keep their last value.
                 if (CustomEyes)

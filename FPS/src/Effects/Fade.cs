@@ -86,12 +86,12 @@ namespace FPS.Effects
         {
             // Opacity is the inverse of the transition; the quad is skipped when fully
             // transparent. The texture is tinted black, so its own colour does not matter.
-            float transparency = MathHelper.Lerp(1, 0, fadeIn.TransitionPosition);
+            float opacity = MathHelper.Lerp(1, 0, fadeIn.TransitionPosition);
 
-            if (transparency > 0)
+            if (opacity > 0)
                 spriteBatch.Draw(black,
                     new Rectangle(0, 0, ScreenSize.Width, ScreenSize.Height),
-                    Color.Black * transparency);
+                    Color.Black * opacity);
 
         }
 

@@ -37,7 +37,7 @@ namespace FPS.Effects
             // Both lighting values are written every frame, overwriting any other change to
             // GlobalSettings.Lighting.
             GlobalSettings.Lighting = new Vector3(0.9f);
-            GlobalSettings.Lighting2 = new Vector3(1.8f);
+            GlobalSettings.SkyLighting = new Vector3(1.8f);
         }
 
     }

@@ -30,7 +30,7 @@ namespace FPS.Entities
         private float totalTimePassed = 0.0f;
 
         private Vector3 normal = new Vector3();
-        private bool isMovingDown = false;
+        private bool isBouncingUp = false;
         private bool hasHit = false;
         private Vector3 spin = new Vector3();
         /// <summary>
@@ -79,7 +79,7 @@ namespace FPS.Entities
             this.speed = speed;
             isEnabled = true;
             isBounce = false;
-            isMovingDown = false;
+            isBouncingUp = false;
             hasHit = false;
             fadeTimer.TransitionPosition = 0.0f;
             bullet.Alpha = 1.0f;
@@ -108,7 +108,7 @@ namespace FPS.Entities
             this.speed = speed;
             isEnabled = true;
             isBounce = false;
-            isMovingDown = false;
+            isBouncingUp = false;
             hasHit = false;
             fadeTimer.TransitionPosition = 0.0f;
             bullet.Alpha = 1.0f;
@@ -174,7 +174,7 @@ namespace FPS.Entities
             this.startPosition = bullet.Position;
 
             // get time elapsed since the dart has been fired
-            totalTimePassed += (float)(gameTime.ElapsedGameTime.Milliseconds / 4096.0f);
+            totalTimePassed += gameTime.ElapsedGameTime.Milliseconds / 4096.0f;
 
             // get collision deflection
             if (isBounce)
@@ -200,12 +200,12 @@ namespace FPS.Entities
                 // check if the dart is moving up
                 if (normal.Y > 0.25f)
                 {
-                    // Despite the name, the flag is set when the bounce leaves the floor going up;
-                    // the dart then stops once its vertical motion turns downward.
+                    // Set when the bounce leaves the floor going up; the dart then stops once its
+                    // vertical motion turns downward.
                     if (velocity.Y > 0)
-                        isMovingDown = true;
+                        isBouncingUp = true;
                     else
-                        isMovingDown = false;
+                        isBouncingUp = false;
                 }
             }
 
@@ -213,7 +213,7 @@ namespace FPS.Entities
             finalVelocity = velocity * (gameTime.ElapsedGameTime.Milliseconds / 90f);
             finalVelocity.Y = finalVelocity.Y + -0.686f * totalTimePassed * totalTimePassed;
 
-            if (isBounce && isMovingDown)
+            if (isBounce && isBouncingUp)
             {
                 if (finalVelocity.Y < 0.0f)
                 {
@@ -368,8 +368,7 @@ namespace FPS.Entities
             }
             else
             {
-                newNormal = bullet.worldMatrix.Backward;
-                normal = newNormal;
+                normal = bullet.worldMatrix.Backward;
             }
 
             return false;
@@ -388,8 +387,7 @@ namespace FPS.Entities
         /// </summary>
         public Vector3 CalculateDeflection(Vector3 CurrentVelocity, float Elasticity, Vector3 CollisionNormal)
         {
-            Vector3 NormalCollision = Vector3.Reflect(CurrentVelocity, CollisionNormal);
-            return NormalCollision * Elasticity;
+            return Vector3.Reflect(CurrentVelocity, CollisionNormal) * Elasticity;
         }
 
         public Matrix LookAt(Vector3 position, Vector3 lookat)

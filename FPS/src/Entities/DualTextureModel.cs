@@ -48,16 +48,16 @@ namespace FPS.Entities
 
                 // Every mesh effect is cast to DualTextureEffect, so the loaded model must use
                 // that effect on all its parts.
-                foreach (DualTextureEffect be in mesh.Effects)
+                foreach (DualTextureEffect effect in mesh.Effects)
                 {
                     // The bone transform comes first so each mesh is placed within the model
                     // before the entity's world matrix moves it.
-                    be.World = transforms[mesh.ParentBone.Index] * world;
+                    effect.World = transforms[mesh.ParentBone.Index] * world;
 
-                    be.View = View;
-                    be.Projection = Projection;
+                    effect.View = View;
+                    effect.Projection = Projection;
 
-                    be.DiffuseColor = new Vector3(0.75f);
+                    effect.DiffuseColor = new Vector3(0.75f);
 
                 }
                 mesh.Draw();

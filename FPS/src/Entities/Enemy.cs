@@ -64,7 +64,7 @@ namespace FPS.Entities
         public AnimationType currentUpperBodyType = AnimationType.Walk;
 
         List<int> backBone;
-        List<Matrix> finalBoneTransforms = new List<Matrix>(71);
+        List<Matrix> finalBoneTransforms = new List<Matrix>(AvatarRenderer.BoneCount);
 
         public bool loopLegsAnimation = true;
         public bool loopUpperAnimation = true;
@@ -136,7 +136,7 @@ namespace FPS.Entities
 
         public bool isInRange;
 
-        private float mouthRandom;
+        private float mouthTimer;
         public AvatarEye eyes;
 
         public Enemy()
@@ -232,26 +232,22 @@ namespace FPS.Entities
 
         void LoadSounds(ContentManager content)
         {
-            var sfx = content.Load<SoundEffect>("SFX/Shoot");
-            sfxShoot = sfx.CreateInstance();
+            sfxShoot = content.Load<SoundEffect>("SFX/Shoot").CreateInstance();
 
-            var sfx2 = content.Load<SoundEffect>("SFX/Reload1");
-            sfxReload = sfx2.CreateInstance();
+            var reloadSound = content.Load<SoundEffect>("SFX/Reload1");
+            sfxReload = reloadSound.CreateInstance();
 
-            var sfx3 = content.Load<SoundEffect>("SFX/ShotgunShoot");
-            sfxShotgunShoot = sfx3.CreateInstance();
+            sfxShotgunShoot = content.Load<SoundEffect>("SFX/ShotgunShoot").CreateInstance();
 
-            var sfx4 = content.Load<SoundEffect>("SFX/ShotgunReload");
-            sfxShotgunReload = sfx4.CreateInstance();
+            sfxShotgunReload = content.Load<SoundEffect>("SFX/ShotgunReload").CreateInstance();
 
-            var sfx5 = content.Load<SoundEffect>("SFX/UziShoot");
-            sfxUziShoot = sfx5.CreateInstance();
+            sfxUziShoot = content.Load<SoundEffect>("SFX/UziShoot").CreateInstance();
 
             // The uzi reload reuses the Reload1 effect, but as its own instance so the two can
             // overlap.
-            sfxUziReload = sfx2.CreateInstance();
+            sfxUziReload = reloadSound.CreateInstance();
 
-            SoundEffect[] fs = { 
+            SoundEffect[] footstepSounds = { 
                                    content.Load<SoundEffect>("SFX/Footsteps/Footstep1"),
                                    content.Load<SoundEffect>("SFX/Footsteps/Footstep2"),
                                    content.Load<SoundEffect>("SFX/Footsteps/Footstep3"),
@@ -259,31 +255,28 @@ namespace FPS.Entities
                                    content.Load<SoundEffect>("SFX/Footsteps/Footstep5")
                                };
 
-            sfxFootsteps[0] = fs[0].CreateInstance();
-            sfxFootsteps[1] = fs[1].CreateInstance();
-            sfxFootsteps[2] = fs[2].CreateInstance();
-            sfxFootsteps[3] = fs[3].CreateInstance();
-            sfxFootsteps[4] = fs[4].CreateInstance();
+            sfxFootsteps[0] = footstepSounds[0].CreateInstance();
+            sfxFootsteps[1] = footstepSounds[1].CreateInstance();
+            sfxFootsteps[2] = footstepSounds[2].CreateInstance();
+            sfxFootsteps[3] = footstepSounds[3].CreateInstance();
+            sfxFootsteps[4] = footstepSounds[4].CreateInstance();
 
-            SoundEffect[] fs2 = { 
+            SoundEffect[] hitSounds = { 
                                    content.Load<SoundEffect>("SFX/Hit/Hit1"),
                                    content.Load<SoundEffect>("SFX/Hit/Hit2"),
                                    content.Load<SoundEffect>("SFX/Hit/Hit3")
                                };
 
-            sfxHit[0] = fs2[0].CreateInstance();
-            sfxHit[1] = fs2[1].CreateInstance();
-            sfxHit[2] = fs2[2].CreateInstance();
+            sfxHit[0] = hitSounds[0].CreateInstance();
+            sfxHit[1] = hitSounds[1].CreateInstance();
+            sfxHit[2] = hitSounds[2].CreateInstance();
 
-            var sfx6 = content.Load<SoundEffect>("SFX/ChangeGuns");
-            sfxChangeGun = sfx6.CreateInstance();
+            sfxChangeGun = content.Load<SoundEffect>("SFX/ChangeGuns").CreateInstance();
 
 
-            var sfx7 = content.Load<SoundEffect>("SFX/CrossbowShoot");
-            sfxCrossbowShoot = sfx7.CreateInstance();
+            sfxCrossbowShoot = content.Load<SoundEffect>("SFX/CrossbowShoot").CreateInstance();
 
-            var sfx8 = content.Load<SoundEffect>("SFX/Spawn");
-            sfxSpawn = sfx8.CreateInstance();
+            sfxSpawn = content.Load<SoundEffect>("SFX/Spawn").CreateInstance();
         }
 
         public void Spawn()
@@ -387,8 +380,8 @@ namespace FPS.Entities
 
             // The remote player's stick values are fed in as a synthetic gamepad, so the local
             // camera physics can replay the movement. Only the movement stick is scaled to 0.75.
-            GamePadState gps = new GamePadState(LeftThumbstick * 0.75f, RightThumbstick, 0f, 0f, new Buttons());
-            camera.Update(gameTime, collisionScene, gps, enemies, false, false, Weapons.HandGun);
+            GamePadState gamePadState = new GamePadState(LeftThumbstick * 0.75f, RightThumbstick, 0f, 0f, new Buttons());
+            camera.Update(gameTime, collisionScene, gamePadState, enemies, false, false, Weapons.HandGun);
             
             UpdateMouth(gameTime);
 
@@ -570,10 +563,10 @@ namespace FPS.Entities
                 if (footstepElapsedTime > 0.5f)
                 {
                     footstepElapsedTime = 0;
-                    int index = LGSE.Helpers.GameHelper.Random.Next(5);
-                    AudioEmitter a = new AudioEmitter();
-                    a.Position = Position;
-                    sfxFootsteps[index].Apply3D(Gameplay.listener, a);
+                    int index = LGSE.Helpers.GameHelper.Random.Next(sfxFootsteps.Length);
+                    AudioEmitter footstepEmitter = new AudioEmitter();
+                    footstepEmitter.Position = Position;
+                    sfxFootsteps[index].Apply3D(Gameplay.listener, footstepEmitter);
                     sfxFootsteps[index].Play();
                 }
             }
@@ -701,18 +694,18 @@ namespace FPS.Entities
 
         public void UpdateMouth(GameTime gameTime)
         {
-            mouthRandom += (float)gameTime.ElapsedGameTime.TotalSeconds;
+            mouthTimer += (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // The expression is re-rolled every 0.15 s. A roll of 7 out of 40 gives a blink, a 1
             // in 40 chance per tick.
-            if (mouthRandom > 0.15f)
+            if (mouthTimer > 0.15f)
             {
-                mouthRandom = 0;
-                int rand = LGSE.Helpers.GameHelper.Random.Next(40);
-                int rand2 = LGSE.Helpers.GameHelper.Random.Next(7);
+                mouthTimer = 0;
+                int blink = LGSE.Helpers.GameHelper.Random.Next(40);
+                int mouth = LGSE.Helpers.GameHelper.Random.Next(7);
                 expression.Mouth = AvatarMouth.Neutral;
 
-                if (rand == 7)
+                if (blink == 7)
                 {
                     expression.LeftEye = AvatarEye.Blink;
                     expression.RightEye = AvatarEye.Blink;
@@ -829,19 +822,19 @@ namespace FPS.Entities
                 // seven, re-picked on each tick.
                 if (NetworkGamer.IsTalking)
                 {
-                    if (rand2 == 0)
+                    if (mouth == 0)
                         expression.Mouth = AvatarMouth.PhoneticDth;
-                    if (rand2 == 1)
+                    if (mouth == 1)
                         expression.Mouth = AvatarMouth.Neutral;
-                    if (rand2 == 2)
+                    if (mouth == 2)
                         expression.Mouth = AvatarMouth.PhoneticEe;
-                    if (rand2 == 3)
+                    if (mouth == 3)
                         expression.Mouth = AvatarMouth.PhoneticFv;
-                    if (rand2 == 4)
+                    if (mouth == 4)
                         expression.Mouth = AvatarMouth.PhoneticO;
-                    if (rand2 == 5)
+                    if (mouth == 5)
                         expression.Mouth = AvatarMouth.PhoneticAi;
-                    if (rand2 == 6)
+                    if (mouth == 6)
                         expression.Mouth = AvatarMouth.PhoneticL;
                 }
 

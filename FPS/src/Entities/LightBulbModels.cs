@@ -75,7 +75,7 @@ namespace FPS.Entities
                         {
                             // Lerp(0, 1, x) is x, so FlickerAmount 1 gives emissive 0.2 and 0.5
                             // gives 0.1.
-                            efc.EmissiveColor = new Vector3(MathHelper.Lerp(0, 1, (float)FlickerAmount) / 5);
+                            efc.EmissiveColor = new Vector3(MathHelper.Lerp(0, 1, FlickerAmount) / 5);
                             // When fully dark, the flicker mesh is dimmed further so it does not
                             // look lit.
                             if (efc.EmissiveColor == new Vector3(0))

@@ -25,7 +25,7 @@ namespace FPS.Materials
             if (effect.Parameters["isHit"] != null)
                 effect.Parameters["isHit"].SetValue(Main.isHit);
             if (effect.Parameters["Lighting"] != null)
-                effect.Parameters["Lighting"].SetValue(GlobalSettings.Lighting2);
+                effect.Parameters["Lighting"].SetValue(GlobalSettings.SkyLighting);
             base.SetEffectParameters(effect);
 
         }
