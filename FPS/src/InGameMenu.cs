@@ -31,7 +31,7 @@ namespace FPS
         Vector2 size = new Vector2(270, 400);
 
         SoundEffect sfxWoosh;
-        SoundEffect sfxSelect;
+        SoundEffect sfxBack;
         Texture2D help;
 
         int selectedIndex = 0;
@@ -70,7 +70,7 @@ namespace FPS
             fontHeader = content.Load<SpriteFont>("Fonts/MenuFont");
 
             sfxWoosh = content.Load<SoundEffect>("SFX/swoosh");
-            sfxSelect = content.Load<SoundEffect>("SFX/Back");
+            sfxBack = content.Load<SoundEffect>("SFX/Back");
             help = content.Load<Texture2D>(@"Menu/Help");
         }
 

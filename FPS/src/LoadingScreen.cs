@@ -63,11 +63,9 @@ namespace FPS
 
         public void SignIn(SharedSaveDevice sharedSaveDevice)
         {
-            SignedInGamerCollection gamerCollection = Gamer.SignedInGamers;
-
             // If no profile is signed in on that pad, the controlling player is cleared and the
             // sign-in guide opens, unless a guide is already on screen.
-            if (gamerCollection[GameHelper.ControllingPlayer.Value] == null)
+            if (Gamer.SignedInGamers[GameHelper.ControllingPlayer.Value] == null)
             {
                 GameHelper.ControllingPlayer = null;
 

@@ -18,7 +18,7 @@ namespace FPS
     /// </summary>
     class Unlockables
     {
-        Texture2D games;
+        Texture2D rewardPicture;
         Texture2D qrCode;
         Texture2D white;
 
@@ -32,7 +32,7 @@ namespace FPS
             sfxSwoosh = game.Content.Load<SoundEffect>("SFX/swoosh");
 
             #region Games
-            games = game.Content.Load<Texture2D>("Menu/Games/Avatar Cannon Reward");
+            rewardPicture = game.Content.Load<Texture2D>("Menu/Games/Avatar Cannon Reward");
             qrCode = game.Content.Load<Texture2D>("QRCodes/QAvatarCannon");
             #endregion
         }
@@ -58,8 +58,8 @@ namespace FPS
             
             // The backing panel is 30 pixels taller than the picture and centred on (700, 360),
             // giving a strip below it.
-            spriteBatch.Draw(white, new Rectangle(700 - games.Width / 2, 360 - games.Height / 2, games.Width, games.Height + 30), new Color(81, 150, 255) * 0.8f * alpha);
-            spriteBatch.Draw(games, new Vector2(700 - games.Width / 2, 360 - games.Height / 2), Color.White * alpha);
+            spriteBatch.Draw(white, new Rectangle(700 - rewardPicture.Width / 2, 360 - rewardPicture.Height / 2, rewardPicture.Width, rewardPicture.Height + 30), new Color(81, 150, 255) * 0.8f * alpha);
+            spriteBatch.Draw(rewardPicture, new Vector2(700 - rewardPicture.Width / 2, 360 - rewardPicture.Height / 2), Color.White * alpha);
             // Drawn at 0.8 scale from its top-left corner at (100, 123).
             spriteBatch.Draw(qrCode, new Vector2(100, 123), new Rectangle(0, 0, qrCode.Width, qrCode.Height), Color.White * alpha, 0, new Vector2(), 0.8f, SpriteEffects.None, 0);
             
