@@ -163,12 +163,12 @@ namespace FPS
                     spriteBatch.DrawString(font, strRemainingTime, new Vector2(640 - font.MeasureString(strRemainingTime).X * 0.6f / 2, 60), Color.White, 0, Vector2.Zero, 0.6f, SpriteEffects.None, 0);
                 else
                 {
-                    spriteBatch.Draw(background, new Rectangle(-15, 30, 1280+20, background.Height+20), Color.White);
+                    spriteBatch.Draw(background, new Rectangle(-15, 30, LGSE.Globals.ScreenSize.Width+20, background.Height+20), Color.White);
                     spriteBatch.DrawString(fontBigger, "purchase to play against online players", new Vector2(640 - fontBigger.MeasureString("purchase to play against online players").X * 0.6f / 2, 60), Color.White, 0, Vector2.Zero, 0.6f, SpriteEffects.None, 0);
 
                     if (Main.purchaseGun)
                     {
-                        spriteBatch.Draw(background, new Rectangle(-215, 280, 1280 + 320, background.Height + 280), Color.DarkBlue);
+                        spriteBatch.Draw(background, new Rectangle(-215, 280, LGSE.Globals.ScreenSize.Width + 320, background.Height + 280), Color.DarkBlue);
                         spriteBatch.DrawString(fontBigger, "press Y to purchase game & unlock gun", new Vector2(640 - fontBigger.MeasureString("press Y to purchase game & unlock gun").X/2, 410), Color.White, 0, Vector2.Zero, 1.0f, SpriteEffects.None, 0);
                     }
                 }

@@ -63,7 +63,7 @@ namespace FPS
         public void LoadContent(ContentManager content)
         {
             // Centres the panel on a 1280x720 screen: 270x400 gives (505, 160).
-            Position = new Vector2(1280 / 2 - size.X / 2, 720 / 2 - size.Y / 2);
+            Position = new Vector2(ScreenSize.Width / 2 - size.X / 2, ScreenSize.Height / 2 - size.Y / 2);
 
             texture = content.Load<Texture2D>("Menu/White");
             font = content.Load<SpriteFont>("Fonts/MenuFontMedium");

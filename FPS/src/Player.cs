@@ -191,7 +191,7 @@ namespace FPS
             speedBoostTimer.TransitionPosition = 0;
             bloomIntensity.TransitionPosition = 0;
             timeToRespawn.TransitionPosition = 0;
-            RemainingBulletsInClip = 6;
+            RemainingBulletsInClip = handgun.ClipSize;
             Totalbullets = 0;
             handgun.bulletsFired = 0;
             shotgun.bulletsFired = 0;
@@ -234,7 +234,7 @@ namespace FPS
                 // Zeroing bulletsFired gives a full clip on the switch. When already holding the
                 // chaingun this branch is skipped, so the clip is not refilled.
                 chaingun.bulletsFired = 0;
-                sfxChangeGun.Volume = 0.1f; ;
+                sfxChangeGun.Volume = 0.1f;
                 NextWeapon = Weapons.Chaingun;
                 switch (Weapon)
                 {
@@ -282,7 +282,7 @@ namespace FPS
             Totalbullets = shotgun.TotalAmmo;
             if (Weapon != Weapons.Shotgun)
             {
-                sfxChangeGun.Volume = 0.1f; ;
+                sfxChangeGun.Volume = 0.1f;
                 NextWeapon = Weapons.Shotgun;
                 switch (Weapon)
                 {
@@ -323,7 +323,7 @@ namespace FPS
             Totalbullets = crossbow.TotalAmmo;
             if (Weapon != Weapons.Crossbow)
             {
-                sfxChangeGun.Volume = 0.1f; ;
+                sfxChangeGun.Volume = 0.1f;
                 NextWeapon = Weapons.Crossbow;
                 switch (Weapon)
                 {
@@ -760,7 +760,7 @@ namespace FPS
                 // guns not owned. From the handgun with nothing else owned, nothing happens.
                 if (InputState.IsNewButtonPress(Buttons.Y, GameHelper.ControllingPlayer))
                 {
-                    sfxChangeGun.Volume = 0.1f; ;
+                    sfxChangeGun.Volume = 0.1f;
                     switch (Weapon)
                     {
                         case Weapons.HandGun:
@@ -874,7 +874,7 @@ namespace FPS
         /// </summary>
         void ChangeToPreviousWeapon()
         {
-            sfxChangeGun.Volume = 0.1f; ;
+            sfxChangeGun.Volume = 0.1f;
             switch (Weapon)
             {
                 case Weapons.HandGun:
@@ -1020,13 +1020,13 @@ namespace FPS
                 if (!hasSpeedBoost)
                 {
                     // Footstep time grows with thumbstick deflection. At a full stick of 1.0, a
-                    // step plays every 0.5 s, alternating left and right pan. With no speed boost
+                    // step plays every 0.5 s, alternating left and right pan. While a speed boost is
                     // active, no steps play.
                     footstepElapsedTime += (float)gameTime.ElapsedGameTime.TotalSeconds * Main.FPSCamera.thumbstickX;
                     if (footstepElapsedTime > 0.5f)
                     {
                         footstepElapsedTime = 0;
-                        int index = GameHelper.Random.Next(5);
+                        int index = GameHelper.Random.Next(sfxFootsteps.Length);
                         sfxFootsteps[index].Volume = 0.2f;
                         if (isFootLeft)
                             sfxFootsteps[index].Pan = -0.5f;
