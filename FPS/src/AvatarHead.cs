@@ -43,14 +43,9 @@ namespace FPS
 
             PresentationParameters pp = Main.Graphics.GraphicsDevice.PresentationParameters;
 
-            int width = pp.BackBufferWidth;
-            int height = pp.BackBufferHeight;
-
             SurfaceFormat format = pp.BackBufferFormat;
 
-            DepthFormat depth = pp.DepthStencilFormat;
-
-            float HeroAspectRatio = (float)Main.Graphics.PreferredBackBufferWidth / (float)Main.Graphics.PreferredBackBufferHeight;
+            float aspectRatio = (float)Main.Graphics.PreferredBackBufferWidth / (float)Main.Graphics.PreferredBackBufferHeight;
             // The face is rendered at a fixed 640x360 with its own 16-bit depth buffer, not at
             // back-buffer size; only the colour format follows the back buffer.
             sceneMap = new RenderTarget2D(Main.Graphics.GraphicsDevice, 640, 360, false, format, DepthFormat.Depth16);
@@ -59,7 +54,7 @@ namespace FPS
 
             // The aspect ratio comes from the preferred back-buffer size rather than the 640x360
             // target; both are 16:9 at 1280x720.
-            camera.SetLens(0.45f, HeroAspectRatio, 1, 10);
+            camera.SetLens(0.45f, aspectRatio, 1, 10);
             camera.Place(
             new Vector3(-0.04881293f, 1.234918f, -1.812808f),
             new Vector3(-0.03605816f, -0.1698066f, -0.9848175f),

@@ -34,7 +34,7 @@ namespace FPS
 
         Texture2D scope;
         
-        internal BasicModel gunAnim2;
+        internal BasicModel shotModel;
 
         public Crossbow()
             : base("Weapons/CrossBow")
@@ -60,7 +60,7 @@ namespace FPS
             reloadTime = 1.5f;
 
             kickAngle = 4;
-            gunAnim2 = new BasicModel("Weapons/CrossBowShot");
+            shotModel = new BasicModel("Weapons/CrossBowShot");
         }
 
         public override void LoadContent(ContentManager content)
@@ -69,9 +69,9 @@ namespace FPS
             gun.SetModelEffect(content.Load<Effect>("Effects/EnvironmentMapping"), true);
             gun.Material = new EnvironmentMapping(content.Load<TextureCube>("Level/SunSetSky"));
             
-            gunAnim2.LoadContent(content);
-            gunAnim2.SetModelEffect(content.Load<Effect>("Effects/EnvironmentMapping"), true);
-            gunAnim2.Material = new EnvironmentMapping(content.Load<TextureCube>("Level/SunSetSky"));
+            shotModel.LoadContent(content);
+            shotModel.SetModelEffect(content.Load<Effect>("Effects/EnvironmentMapping"), true);
+            shotModel.Material = new EnvironmentMapping(content.Load<TextureCube>("Level/SunSetSky"));
 
             scope = content.Load<Texture2D>("Weapons/ScopeLense");
             SoundEffect shoot = content.Load<SoundEffect>("SFX/CrossbowShoot");
@@ -207,7 +207,7 @@ namespace FPS
             // Once a shot has happened, the shot model follows the gun's pose.
             if (hasShot)
             {
-                gunAnim2.worldMatrix = gun.worldMatrix;
+                shotModel.worldMatrix = gun.worldMatrix;
             }
 
         }
@@ -218,12 +218,12 @@ namespace FPS
 
             // Both models fade out as the left trigger is pulled, so the scope overlay takes their
             // place.
-            gunAnim2.Alpha = 1 - InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left;
+            shotModel.Alpha = 1 - InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left;
             gun.Alpha = 1 - InputState.CurrentGamePadStates[(int)GameHelper.ControllingPlayer].Triggers.Left;
 
             if (hasShot)
             {
-                gunAnim2.Draw(Main.FPSCamera);
+                shotModel.Draw(Main.FPSCamera);
             }
             else
             {

@@ -85,20 +85,20 @@ namespace FPS
 
         public void Draw(GameTime gameTime, SpriteBatch spriteBatch, float alpha)
         {
-            Matrix offsetMatrix;
+            Matrix scaleMatrix;
 
             // Layout is set for 1280 wide; on wider screens everything is scaled by 1.5, which
             // turns 1280x720 into 1920x1080.
             if (ScreenSize.Width > 1280)
             {
-                offsetMatrix = Matrix.Identity * Matrix.CreateScale(1.5f);
+                scaleMatrix = Matrix.Identity * Matrix.CreateScale(1.5f);
             }
             else
             {
-                offsetMatrix = Matrix.Identity;
+                scaleMatrix = Matrix.Identity;
             }
 
-            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, offsetMatrix);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, scaleMatrix);
 
             // The backing panel is the selected image's size plus 30 pixels of height, centred on
             // (700, 360) like the image, so it shows as a strip under it.

@@ -71,7 +71,7 @@ namespace FPS
         Unlockables rewardsMenu = new Unlockables();
         LGSE.MessageBoxes.MessageBox searching = new LGSE.MessageBoxes.MessageBox("Searching", "Searching for sessions...", MessageBoxButtons.None, new Color(78, 146, 224));
         LGSE.MessageBoxes.MessageBox creatingMessage = new LGSE.MessageBoxes.MessageBox("Creating Session", "Creating a new session...", MessageBoxButtons.None, new Color(78, 146, 224));
-        LGSE.MessageBoxes.MessageBox joinSession = new LGSE.MessageBoxes.MessageBox("Join", "Attempting to join the session...", MessageBoxButtons.None, new Color(78, 146, 224));
+        LGSE.MessageBoxes.MessageBox joiningMessage = new LGSE.MessageBoxes.MessageBox("Join", "Attempting to join the session...", MessageBoxButtons.None, new Color(78, 146, 224));
         ThreadStart threadStarter;
         LGSE.Components.FrameRateCounter fps;
         SharedSaveDevice sharedSaveDevice;
@@ -184,8 +184,8 @@ namespace FPS
                             {
                                 using (StreamWriter writer = new StreamWriter(stream))
                                 {
-                                    XmlSerializer x = new XmlSerializer(typeof(GameSettings));
-                                    gameSettings = (GameSettings)x.Deserialize(stream);
+                                    XmlSerializer serializer = new XmlSerializer(typeof(GameSettings));
+                                    gameSettings = (GameSettings)serializer.Deserialize(stream);
                                 }
                             });
                         }
@@ -255,7 +255,7 @@ namespace FPS
                     System.Threading.Thread.CurrentThread.SetProcessorAffinity(new Int32[] { 4 });
 #endif
                     LoadThreaded();
-                }); ;
+                });
 
             base.Initialize();
         }
@@ -351,7 +351,7 @@ namespace FPS
                     // the previous round's state.
                     gameplay.Reset();
                     // The joining box goes first, so a join that fails at once can take it down.
-                    MessageBoxManager.AddMessageBox(joinSession);
+                    MessageBoxManager.AddMessageBox(joiningMessage);
                     Live.AcceptInvite(inviteArgs);
                 }
             }
@@ -706,12 +706,12 @@ namespace FPS
             if (SaveDevice.IsReady)
             {
                 SaveDevice.SaveAsync(Gamer.SignedInGamers[(PlayerIndex)GameHelper.ControllingPlayer].Gamertag, "Settings.xml",
-                delegate(System.IO.Stream writer)
+                delegate(System.IO.Stream stream)
                 {
-                    using (StreamWriter SWriter = new StreamWriter(writer))
+                    using (StreamWriter SWriter = new StreamWriter(stream))
                     {
-                        XmlSerializer x = new XmlSerializer(typeof(GameSettings));
-                        x.Serialize(writer, gameSettings);
+                        XmlSerializer serializer = new XmlSerializer(typeof(GameSettings));
+                        serializer.Serialize(stream, gameSettings);
                     }
                 });
             }
@@ -862,7 +862,7 @@ namespace FPS
         /// </summary>
         void Live_JoinSessionEvent(object sender, bool Success, string message)
         {
-            joinSession.Delete = true;
+            joiningMessage.Delete = true;
             Fade.FadeToBlack = false;
             if (!Success)
             {
@@ -928,7 +928,7 @@ namespace FPS
                     // SelectedIndex is the Button index set in Live_SearchResults, which is the
                     // position in AvailableSessions.
                     Live.JoinSession(Live.AvailableSessions[SelectedIndex]);
-                    MessageBoxManager.AddMessageBox(joinSession);
+                    MessageBoxManager.AddMessageBox(joiningMessage);
                 }
                 else
                 {

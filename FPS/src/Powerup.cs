@@ -39,11 +39,11 @@ namespace FPS
         Matrix world;
 
         /// <summary>
-        /// Seconds hidden before the pickup shows again; respawnTime counts up to this while the
+        /// Seconds hidden before the pickup shows again; respawnTimer counts up to this while the
         /// pickup is hidden.
         /// </summary>
         public int RespawnTime = 30;
-        public FadeTimer respawnTime = new FadeTimer();
+        public FadeTimer respawnTimer = new FadeTimer();
         FadeTimer hover = new FadeTimer();
 
         BasicModel model;
@@ -106,10 +106,10 @@ namespace FPS
             {
                 // The timer advances only while hidden, and it is reset to 0 when it reaches 1, so
                 // each pickup waits the full RespawnTime again.
-                respawnTime.UpdateTransition(gameTime, TimeSpan.FromSeconds(RespawnTime), 1);
-                if (respawnTime.TransitionPosition == 1)
+                respawnTimer.UpdateTransition(gameTime, TimeSpan.FromSeconds(RespawnTime), 1);
+                if (respawnTimer.TransitionPosition == 1)
                 {
-                    respawnTime.TransitionPosition = 0;
+                    respawnTimer.TransitionPosition = 0;
                     isVisible = true;
                 }
                 // A hidden pickup skips the hover, the box update and the collision test, so it

@@ -40,7 +40,7 @@ namespace FPS.Entities
 
         private Weapons bulletType;
         private FadeTimer fadeTimer = new FadeTimer();
-        private bool playSwoosh = false;
+        private bool hasPlayedSwoosh = false;
         private float lastDistance = 0.0f;
 
         public virtual void LoadContent(ContentManager content, int color)
@@ -128,7 +128,7 @@ namespace FPS.Entities
             // Seeds the swoosh check so it can tell when the dart starts moving away from the
             // local camera.
             lastDistance = Vector3.Distance(Main.FPSCamera.WorldMatrix.Translation, startPosition);
-            playSwoosh = false;
+            hasPlayedSwoosh = false;
         }
 
         public Matrix RotateLookAt(Vector3 position, Vector3 lookat)
@@ -306,15 +306,15 @@ namespace FPS.Entities
             }
 
             // do something cool here
-            if (!hasHit && !playSwoosh)
+            if (!hasHit && !hasPlayedSwoosh)
             {
                 float distance = Vector3.Distance(Main.FPSCamera.WorldMatrix.Translation, bullet.Position);
                 // The swoosh plays once, the first time the dart begins moving away within 0.75
                 // units of the camera.
-                if (distance > lastDistance && !playSwoosh && distance < 0.75f)
+                if (distance > lastDistance && !hasPlayedSwoosh && distance < 0.75f)
                 {
                     Gameplay.PlaySwoosh();
-                    playSwoosh = true;
+                    hasPlayedSwoosh = true;
                 }
                 lastDistance = distance;
             }

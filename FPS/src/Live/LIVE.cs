@@ -81,7 +81,7 @@ namespace FPS.Live
                                 if (!(Powerups[i].PowerupType == global::Powerups.powerupType.RocketLaunchcher))
                                 {
                                     Powerups[i].isVisible = packetReader.ReadBoolean();
-                                    Powerups[i].respawnTime.TransitionPosition = packetReader.ReadSingle();
+                                    Powerups[i].respawnTimer.TransitionPosition = packetReader.ReadSingle();
                                 }
                             }
                           
@@ -714,7 +714,7 @@ namespace FPS.Live
                 if(!(powerups[i].PowerupType == global::Powerups.powerupType.RocketLaunchcher))
                 {
                     packetWriter.Write(powerups[i].isVisible);
-                    packetWriter.Write(powerups[i].respawnTime.TransitionPosition);
+                    packetWriter.Write(powerups[i].respawnTimer.TransitionPosition);
                 }
             }
             NetworkSession.LocalGamers[0].SendData(packetWriter, SendDataOptions.Reliable,sendTo);
