@@ -6,8 +6,7 @@ using Xunit;
 namespace FPS.Tests
 {
     /// <summary>
-    /// The game's own types: the rotation helper that must agree with LIVE's. (The uzi's clip and
-    /// reserve are tested through the running game in JobTests.FreeRoam.)
+    /// The game's own types: the rotation helper that must agree with LIVE's.
     /// </summary>
     public class GameTypesTests
     {

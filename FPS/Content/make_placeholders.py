@@ -108,7 +108,7 @@ def animation(name, seconds, poses=()):
 
 
 def main():
-    # Textures: sizes from CONTENT.md.
+    # Textures.
     png('Aim.png', 32, 32, lambda x, y: (255, 255, 255, 255) if (15 <= x <= 16) != (15 <= y <= 16) and
         (abs(x - 15.5) < 10 and abs(y - 15.5) < 10) else (0, 0, 0, 0))
     flat('Menu/White.png', 1, 1, (255, 255, 255, 255))

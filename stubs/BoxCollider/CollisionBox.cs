@@ -1,4 +1,4 @@
-// Replacement for the BoxCollider collision library's CollisionBox (written from its callers).
+// Replacement for the BoxCollider collision library's CollisionBox.
 using Microsoft.Xna.Framework;
 
 namespace BoxCollider

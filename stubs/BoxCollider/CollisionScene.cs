@@ -1,4 +1,4 @@
-// Replacement for the BoxCollider collision library's CollisionScene (written from its callers).
+// Replacement for the BoxCollider collision library's CollisionScene.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

@@ -1,4 +1,4 @@
-// Replacement for the BoxCollider collision library's CollisionTreeElemDynamic (written from its callers).
+// Replacement for the BoxCollider collision library's CollisionTreeElemDynamic.
 
 namespace BoxCollider
 {

@@ -1,4 +1,4 @@
-// Replacement for the EasyStorage library's settings, event arguments and delegates (written from their callers).
+// Replacement for the EasyStorage library's settings, event arguments and delegates.
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Replacement for the EasyStorage library's IAsyncSaveDevice and SharedSaveDevice (written from their callers).
+// Replacement for the EasyStorage library's IAsyncSaveDevice and SharedSaveDevice.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -95,7 +95,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         readonly float scale;
         readonly Color[] colors;
-        readonly Matrix[] world = new Matrix[BoneCount];
+        readonly Matrix[] boneWorld = new Matrix[BoneCount];
         readonly VertexPositionColor[] vertices = new VertexPositionColor[(BoneCount + 4) * 36];
         int vertexCount;
         bool disposed;
@@ -169,8 +169,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 
             for (int i = 0; i < BoneCount; i++)
             {
-                Matrix parent = skeleton[i].Parent == -1 ? World : world[skeleton[i].Parent];
-                world[i] = bones[i] * BindPose[i] * parent;
+                Matrix parent = skeleton[i].Parent == -1 ? World : boneWorld[skeleton[i].Parent];
+                boneWorld[i] = bones[i] * BindPose[i] * parent;
             }
 
             // Limbs are boxes between world-space joints, so their thickness takes the World scale too.
@@ -180,18 +180,18 @@ namespace Microsoft.Xna.Framework.GamerServices
             {
                 if (skeleton[i].Radius > 0)
                 {
-                    AddLimb(world[skeleton[i].Parent].Translation, world[i].Translation, skeleton[i].Radius * thickness, colors[skeleton[i].Part]);
+                    AddLimb(boneWorld[skeleton[i].Parent].Translation, boneWorld[i].Translation, skeleton[i].Radius * thickness, colors[skeleton[i].Part]);
                 }
             }
-            AddBox(world[Head], new Vector3(0, 0.1f, -0.01f) * scale, new Vector3(0.095f, 0.11f, 0.1f) * scale, colors[Skin]);
+            AddBox(boneWorld[Head], new Vector3(0, 0.1f, -0.01f) * scale, new Vector3(0.095f, 0.11f, 0.1f) * scale, colors[Skin]);
 
             // Eyes: open, narrowed or shut; the mouth: shut, a little or wide open.
             float eyeHeight = EyeOpening(expression.LeftEye);
-            AddBox(world[EyeLeft], Vector3.Zero, new Vector3(0.014f, eyeHeight, 0.012f) * scale, Color.Black);
+            AddBox(boneWorld[EyeLeft], Vector3.Zero, new Vector3(0.014f, eyeHeight, 0.012f) * scale, Color.Black);
             eyeHeight = EyeOpening(expression.RightEye);
-            AddBox(world[EyeRight], Vector3.Zero, new Vector3(0.014f, eyeHeight, 0.012f) * scale, Color.Black);
-            Matrix mouth = world[LipUpper];
-            mouth.Translation = (world[LipUpper].Translation + world[LipLower].Translation) / 2;
+            AddBox(boneWorld[EyeRight], Vector3.Zero, new Vector3(0.014f, eyeHeight, 0.012f) * scale, Color.Black);
+            Matrix mouth = boneWorld[LipUpper];
+            mouth.Translation = (boneWorld[LipUpper].Translation + boneWorld[LipLower].Translation) / 2;
             AddBox(mouth, Vector3.Zero, new Vector3(0.03f, MouthOpening(expression.Mouth), 0.012f) * scale, new Color(90, 20, 20));
 
             GraphicsDevice graphics = Device();

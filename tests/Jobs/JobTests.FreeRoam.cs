@@ -12,7 +12,7 @@ using Xunit;
 
 namespace FPS.Tests
 {
-    /// <summary>Job 4 (Free Roam) and job 5 (the pause menu).</summary>
+    /// <summary>Free Roam and the pause menu.</summary>
     public partial class JobTests
     {
         /// <summary>From any screen through the main menu into Free Roam; gives the game's Gameplay.</summary>

@@ -56,13 +56,13 @@ namespace FPS.Tests
                 found = Await(NetworkSession.BeginFind(NetworkSessionType.PlayerMatch,
                     new[] { third }, new NetworkSessionProperties(), null, null), NetworkSession.EndFind).Single();
                 byte gone;
-                using (NetworkSession thirds = Await(NetworkSession.BeginJoin(found, null, null), NetworkSession.EndJoin))
+                using (NetworkSession thirdSession = Await(NetworkSession.BeginJoin(found, null, null), NetworkSession.EndJoin))
                 {
-                    gone = thirds.LocalGamers[0].Id;
+                    gone = thirdSession.LocalGamers[0].Id;
                     Enemy runner = null;
-                    Assert.True(Until(thirds, () => (runner = Main.Live.Enemies.FirstOrDefault(e => e.isEnabled && e != enemy)) != null));
-                    new LIVE(NetworkSessionType.PlayerMatch) { NetworkSession = thirds }.SendPlayerPosition(new Vector2(0, 1), 0, Matrix.CreateTranslation(at), Vector3.Forward, false, true);
-                    Assert.True(Until(thirds, () => runner.currentType == Enemy.AnimationType.Run && enemy.currentType != Enemy.AnimationType.Run));
+                    Assert.True(Until(thirdSession, () => (runner = Main.Live.Enemies.FirstOrDefault(e => e.isEnabled && e != enemy)) != null));
+                    new LIVE(NetworkSessionType.PlayerMatch) { NetworkSession = thirdSession }.SendPlayerPosition(new Vector2(0, 1), 0, Matrix.CreateTranslation(at), Vector3.Forward, false, true);
+                    Assert.True(Until(thirdSession, () => runner.currentType == Enemy.AnimationType.Run && enemy.currentType != Enemy.AnimationType.Run));
                 }
                 Assert.True(Until(session, () => Main.Live.Enemies.Count(e => e.isEnabled) == 1));
                 live.Death(gone, Weapons.HandGun, false);

@@ -3,8 +3,8 @@ using Microsoft.Xna.Framework;
 namespace FPS.Effects
 {
     /// <summary>
-    /// Post-process glow, tuned by its Settings. Main keeps it invisible, and no bloom shader can be
-    /// built on these machines, so BeginDraw and Draw leave the frame exactly as drawn.
+    /// Post-process glow, tuned by its Settings. Main keeps it invisible, and the content holds no
+    /// bloom shader, so BeginDraw and Draw leave the frame exactly as drawn.
     /// </summary>
     public class BloomComponent : DrawableGameComponent
     {
