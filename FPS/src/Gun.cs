@@ -72,7 +72,7 @@ namespace FPS
 
         internal bool hasShot = false;
 
-        bool lastStatus = false;
+        bool wasReloading = false;
 
         /// <summary>
         /// The rate-of-fire and lower timers start at 1 so the first shot is allowed at once and
@@ -118,9 +118,9 @@ namespace FPS
                 return;
             }
 
-            // Plays the reload sound only on the frame isReloading turns on, using lastStatus from
+            // Plays the reload sound only on the frame isReloading turns on, using wasReloading from
             // the previous frame.
-            if (lastStatus != isReloading)
+            if (wasReloading != isReloading)
                 if (isReloading)
                 {
                     sfxReload.Volume = 0.25f;
@@ -168,7 +168,7 @@ namespace FPS
 
             // Must run after the reload block so the edge test above sees this frame's state next
             // time.
-            lastStatus = isReloading;
+            wasReloading = isReloading;
 
             if (Main.FPSCamera.isSprinting)
                 sprintTimer.PulseTransition(gameTime, TimeSpan.FromSeconds(0.4f));

@@ -125,7 +125,7 @@ namespace FPS.Avatars
             {
                 // Full health gives 0 degrees and 0 health 14, e.g. health 50 gives 7 degrees;
                 // over 100 gives a negative angle.
-                float AngleY = MathHelper.Lerp(14, 0, Health / 100f);
+                float neckTiltDegrees = MathHelper.Lerp(14, 0, Health / 100f);
 
                 for (int i = 0; i < neckBone.Count; i++)
                 {
@@ -145,7 +145,7 @@ namespace FPS.Avatars
                     }
                     // Adds to any tilt above, so the head tilt set every frame includes the
                     // health angle unless dead.
-                    finalBoneTransforms[neckBone[i]] = finalBoneTransforms[neckBone[i]] * Matrix.CreateRotationX(MathHelper.ToRadians(AngleY));
+                    finalBoneTransforms[neckBone[i]] = finalBoneTransforms[neckBone[i]] * Matrix.CreateRotationX(MathHelper.ToRadians(neckTiltDegrees));
 
                     if (isDead)
                     {
